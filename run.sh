@@ -15,7 +15,7 @@ PG_BIN=$(ls -d /usr/lib/postgresql/*/bin | sort -V | tail -1)
 PGDATA=$RUN/pg
 
 start() {
-  mkdir -p "$RUN/nginx" "$RUN/mail" "$RUN/sqlimport" "$PGDATA" src/ExportFiles/ServerDebugging "src/ExportFiles/Dp Batch" src/Documents src/Import
+  mkdir -p "$RUN/nginx" "$RUN/mail" "$RUN/sqlimport" "$PGDATA" "src/ExportFiles/Dp Batch" src/Documents src/Import
   chmod 755 "$RUN" "$RUN/sqlimport"
   chown postgres "$PGDATA"
   if [ ! -f "$PGDATA/PG_VERSION" ]; then

@@ -272,7 +272,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
                         type += "4,";
 
                     }
-                    else if (s[ii].ToString().Trim() == "Inter-Settlenent")
+                    else if (s[ii].ToString().Trim() == "Inter-Settlement")
                     {
                         type += "5,";
 
@@ -373,7 +373,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
                 for (int i = 0; i < s.Length; i++)
                 {
 
-                    if (s[i].ToString().Trim() == "Inter-Settlenent")
+                    if (s[i].ToString().Trim() == "Inter-Settlement")
                     {
                         break;
                     }
