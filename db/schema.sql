@@ -192,3 +192,55 @@ END $$;
 CREATE FUNCTION sp_Insert_ExportFiles(userid text, segid text, file_type text, file_name text, batch_number text, file_path text) RETURNS void LANGUAGE sql AS $$
   INSERT INTO tbl_trans_exportFiles (ef_userId, ef_segId, ef_fileType, ef_fileName, ef_batchNumber, ef_filePath)
   VALUES (userid, segid, file_type, file_name, batch_number, file_path) $$;
+
+-- General insurance: banks, the applicants' bank accounts, the insurers' broking codes and the transactions
+CREATE TABLE tbl_master_Bank (bnk_id serial PRIMARY KEY, bnk_bankName text NOT NULL, bnk_micrno text);
+CREATE TABLE tbl_trans_contactBankDetails (
+  cbd_id serial PRIMARY KEY, cbd_cntId text NOT NULL, cbd_bankId int NOT NULL REFERENCES tbl_master_Bank, cbd_accountNumber text NOT NULL);
+CREATE TABLE tbl_master_brokingCode (bc_id serial PRIMARY KEY, bc_insurerId text NOT NULL REFERENCES tbl_master_insurerName, bc_code text NOT NULL);
+CREATE TABLE Trans_GeneralInsurance (
+  GeneralInsurance_ID serial PRIMARY KEY,
+  GeneralInsurance_FinYear text NOT NULL,
+  GeneralInsurance_TransactionDate datetime NOT NULL,
+  GeneralInsurance_TransactionNumber text NOT NULL,
+  GeneralInsurance_CompanyID text NOT NULL,
+  GeneralInsurance_BranchID text NOT NULL,
+  GeneralInsurance_ContactID text NOT NULL,
+  GeneralInsurance_TransactionType text,
+  GeneralInsurance_ApplicationNumber text,
+  GeneralInsurance_PolicyNumber text,
+  GeneralInsurance_BusinessClass text,
+  GeneralInsurance_InsuranceCompany text,
+  GeneralInsurance_BrokingCode text,
+  GeneralInsurance_ProductID text,
+  GeneralInsurance_SumInsured numeric(18,2) NOT NULL DEFAULT 0,
+  GeneralInsurance_GrossPremium numeric(18,2) NOT NULL DEFAULT 0,
+  GeneralInsurance_TaxAmount numeric(18,2) NOT NULL DEFAULT 0,
+  GeneralInsurance_NetPremium numeric(18,2) NOT NULL DEFAULT 0,
+  GeneralInsurance_PaymentMode int,            -- 1 Cheque, 2 Draft, 3 Credit Card, 4 ECS, 5 Direct Debit
+  GeneralInsurance_ContactBankID text,
+  GeneralInsurance_DraftIssuingBankID text,
+  GeneralInsurance_InstrumentNumber text,
+  GeneralInsurance_InstrumentDate datetime,
+  GeneralInsurance_CreditCardNumber text,
+  GeneralInsurance_CreditCardExpiry datetime,
+  GeneralInsurance_PolicyStatus int,           -- 1 Business in Hand, 2 Login, 3 Issued, 4/5 Cancelled, 6 Cheque Bounced
+  GeneralInsurance_CancelReason text,
+  GeneralInsurance_LoginDate datetime,
+  GeneralInsurance_IssueDate datetime,
+  GeneralInsurance_ExpiryDate datetime,
+  GeneralInsurance_CancelDate datetime,
+  GeneralInsurance_PolicyRemarks text,
+  GeneralInsurance_UserRemarks text,
+  GeneralInsurance_DeliveryMode text,
+  GeneralInsurance_DeliveryDate datetime,
+  GeneralInsurance_DeliveryReference text,
+  GeneralInsurance_TeleCaller text,
+  GeneralInsurance_SalesRep text,
+  GeneralInsurance_Associates text,
+  GeneralInsurance_BrokerFranchise text,
+  GeneralInsurance_DeliveredBy text,
+  GeneralInsurance_CreateUser int,
+  GeneralInsurance_CreateDateTime datetime,
+  GeneralInsurance_ModifyUser int,
+  GeneralInsurance_ModifyDateTime datetime);

@@ -31,13 +31,24 @@ namespace DevExpress.Web.ASPxClasses
     {
         private const string ClientLibrary = @"function dxClientObject(uniqueId, elementId, props) {
   var o = props || {};
-  o.PerformCallback = function (arg) { __doPostBack(uniqueId, arg); };
+  o.PerformCallback = function (arg) {
+    dxPending.push([uniqueId, arg == null ? '' : String(arg)]);
+    if (dxPending.length == 1) setTimeout(dxFlush, 0);
+  };
   o.GetMainElement = function () { return document.getElementById(elementId); };
   o.GetValue = function () { var e = o.GetMainElement(); return e ? e.value : null; };
   o.SetValue = function (v) { var e = o.GetMainElement(); if (e) e.value = v; };
   o.GetText = o.GetValue; o.SetText = o.SetValue;
   o.SetVisible = function (v) { var e = o.GetMainElement(); if (e) e.style.display = v ? '' : 'none'; };
   return o;
+}
+var dxPending = [];
+function dxFlush() {
+  var first = dxPending.shift(), rest = [];
+  for (var i = 0; i < dxPending.length; i++) rest.push(dxPending[i][0] + '\t' + dxPending[i][1]);
+  dxPending = [];
+  document.getElementById('__DXCALLBACKS').value = rest.join('\n');
+  __doPostBack(first[0], first[1]);
 }";
 
         protected ASPxWebControl() : base(HtmlTextWriterTag.Div) { }
@@ -55,11 +66,25 @@ namespace DevExpress.Web.ASPxClasses
 
         protected virtual void OnCallbackRaised(string argument) { }
 
+        /// <summary>Callbacks made together on the client come in one postback: the first as its event, the others listed here.</summary>
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            string queued = Page.IsPostBack ? Page.Request.Form["__DXCALLBACKS"] : null;
+            if (string.IsNullOrEmpty(queued)) return;
+            foreach (string entry in queued.Split('\n'))
+            {
+                string[] part = entry.Split(new[] { '\t' }, 2);
+                if (part.Length == 2 && part[0] == UniqueID) OnCallbackRaised(part[1]);
+            }
+        }
+
         protected override void OnPreRender(EventArgs e)
         {
             base.OnPreRender(e);
             Page.ClientScript.GetPostBackEventReference(this, string.Empty);
             Page.ClientScript.RegisterClientScriptBlock(typeof(ASPxWebControl), "dxClientObject", ClientLibrary, true);
+            Page.ClientScript.RegisterHiddenField("__DXCALLBACKS", string.Empty);
         }
 
         protected override void Render(HtmlTextWriter writer)

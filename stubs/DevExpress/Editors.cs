@@ -39,13 +39,18 @@ namespace DevExpress.Web.ASPxEditors
         public void RaisePostDataChangedEvent() { }
     }
 
-    /// <summary>A date edit: Value is a DateTime (null when empty), shown and read in EditFormatString, kept within MinDate..MaxDate.</summary>
+    /// <summary>A date edit: Value is a DateTime (null when empty), shown and read in EditFormatString, kept within MinDate..MaxDate.
+    /// A date before 1753, which SQL Server's datetime can't hold (the pages clear an edit with 01-01-0100), counts as empty.</summary>
     public class ASPxDateEdit : ASPxTextEdit
     {
         public object Value
         {
             get { return ViewState["Value"]; }
-            set { ViewState["Value"] = value is string ? Parse((string)value) : value; }
+            set
+            {
+                object date = value is string ? Parse((string)value) : value;
+                ViewState["Value"] = date is DateTime && ((DateTime)date).Year < 1753 ? null : date;
+            }
         }
 
         public string EditFormatString
@@ -152,6 +157,7 @@ namespace DevExpress.Web.ASPxEditors
             IDataSource source = (IDataSource)(NamingContainer.FindControl(DataSourceID) ?? Page.FindControl(DataSourceID));
             source.GetView(string.Empty).Select(DataSourceSelectArguments.Empty, delegate(IEnumerable data)
             {
+                if (data == null) return;
                 foreach (object row in data)
                     items.Add(Convert.ToString(DataBinder.GetPropertyValue(row, TextField)), DataBinder.GetPropertyValue(row, ValueField));
             });
