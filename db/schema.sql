@@ -244,3 +244,216 @@ CREATE TABLE Trans_GeneralInsurance (
   GeneralInsurance_CreateDateTime datetime,
   GeneralInsurance_ModifyUser int,
   GeneralInsurance_ModifyDateTime datetime);
+
+-- Commodity derivatives: series, clients' trades, settlement prices, charges, margins and collateral.
+-- Quantity in price units = lots * lot size / price per; amounts are quantity * rate.
+CREATE TABLE Master_Commodity (
+  Commodity_ID serial PRIMARY KEY, Commodity_Symbol text NOT NULL, Commodity_ExpiryDate date NOT NULL,
+  Commodity_LotSize numeric(18,4) NOT NULL, Commodity_PricePer numeric(18,4) NOT NULL DEFAULT 1, Commodity_SegmentID int NOT NULL);
+CREATE TABLE Trans_ComCustomerTrades (
+  ComCustomerTrades_ID serial PRIMARY KEY, ComCustomerTrades_CustomerID text NOT NULL, ComCustomerTrades_TradeDate date NOT NULL,
+  ComCustomerTrades_ProductSeriesID int NOT NULL REFERENCES Master_Commodity, ComCustomerTrades_BuySell char(1) NOT NULL CHECK (ComCustomerTrades_BuySell IN ('B', 'S')),
+  ComCustomerTrades_Lots numeric(18,0) NOT NULL, ComCustomerTrades_UnitPrice numeric(18,4) NOT NULL,
+  ComCustomerTrades_UnitBrokerage numeric(18,4) NOT NULL DEFAULT 0, ComCustomerTrades_SegmentID int NOT NULL, ComCustomerTrades_CompanyID text NOT NULL);
+CREATE TABLE Trans_ComSettlementPrice (
+  SettlementPrice_ProductSeriesID int NOT NULL REFERENCES Master_Commodity, SettlementPrice_Date date NOT NULL,
+  SettlementPrice_Price numeric(18,4) NOT NULL, PRIMARY KEY (SettlementPrice_ProductSeriesID, SettlementPrice_Date));
+CREATE TABLE Trans_ComClientCharges (
+  Charges_CustomerID text NOT NULL, Charges_Date date NOT NULL, Charges_SegmentID int NOT NULL, Charges_CompanyID text NOT NULL,
+  Charges_ServiceTaxOnBrokerage numeric(18,4) NOT NULL DEFAULT 0, Charges_SebiFee numeric(18,4) NOT NULL DEFAULT 0,
+  Charges_TransactionCharges numeric(18,4) NOT NULL DEFAULT 0, Charges_ServiceTaxOnTranCharges numeric(18,4) NOT NULL DEFAULT 0,
+  Charges_OtherChargesName text, Charges_OtherCharges numeric(18,4), Charges_ServiceTaxOnOtherCharges numeric(18,4));
+CREATE TABLE Trans_ComMarginSummary (
+  ComMarginSummary_CustomerID text NOT NULL, ComMarginSummary_Date date NOT NULL, ComMarginSummary_SegmentID int NOT NULL,
+  ComMarginSummary_CompanyID text NOT NULL, ComMarginSummary_InitialMargin numeric(18,2) NOT NULL DEFAULT 0,
+  ComMarginSummary_AdditionalMargin numeric(18,2) NOT NULL DEFAULT 0, ComMarginSummary_TenderMargin numeric(18,2) NOT NULL DEFAULT 0,
+  ComMarginSummary_DeliveryMargin numeric(18,2) NOT NULL DEFAULT 0, ComMarginSummary_SpreadMargin numeric(18,2) NOT NULL DEFAULT 0);
+CREATE TABLE Trans_ComCollateral (
+  Collateral_CustomerID text NOT NULL, Collateral_Date date NOT NULL, Collateral_SegmentID int NOT NULL,
+  Collateral_CompanyID text NOT NULL, Collateral_Value numeric(18,2) NOT NULL);
+
+CREATE FUNCTION obligation_to(fromdate text, todate text) RETURNS date LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN todate = 'NA' THEN fromdate::timestamp::date ELSE todate::timestamp::date END $$;
+
+CREATE FUNCTION settlement_price(series int, upto date) RETURNS numeric LANGUAGE sql STABLE AS $$
+  SELECT SettlementPrice_Price FROM Trans_ComSettlementPrice WHERE SettlementPrice_ProductSeriesID = series AND SettlementPrice_Date <= upto
+  ORDER BY SettlementPrice_Date DESC LIMIT 1 $$;
+
+-- Per series of the client: position brought forward before f (at the previous settlement price), the trades of
+-- f..t and the position carried forward at t (at t's settlement price, or the final one after expiry).
+CREATE FUNCTION obligation_series(client text, seg int, company text, f date, t date)
+RETURNS TABLE (series_id int, symbol text, expiry date, lot_size numeric, price_per numeric, bf_lots numeric, bf_price numeric,
+  cf_lots numeric, cf_price numeric) LANGUAGE sql STABLE AS $$
+  SELECT c.Commodity_ID, c.Commodity_Symbol, c.Commodity_ExpiryDate, c.Commodity_LotSize, c.Commodity_PricePer,
+    sum(CASE WHEN tr.ComCustomerTrades_TradeDate < f THEN (CASE tr.ComCustomerTrades_BuySell WHEN 'B' THEN 1 ELSE -1 END) * tr.ComCustomerTrades_Lots ELSE 0 END),
+    settlement_price(c.Commodity_ID, f - 1),
+    sum((CASE tr.ComCustomerTrades_BuySell WHEN 'B' THEN 1 ELSE -1 END) * tr.ComCustomerTrades_Lots),
+    settlement_price(c.Commodity_ID, t)
+  FROM Trans_ComCustomerTrades tr JOIN Master_Commodity c ON c.Commodity_ID = tr.ComCustomerTrades_ProductSeriesID
+  WHERE tr.ComCustomerTrades_CustomerID = client AND tr.ComCustomerTrades_SegmentID = seg AND tr.ComCustomerTrades_CompanyID = company
+    AND tr.ComCustomerTrades_TradeDate <= t AND c.Commodity_ExpiryDate >= f
+  GROUP BY c.Commodity_ID
+  HAVING sum(CASE WHEN tr.ComCustomerTrades_TradeDate < f THEN (CASE tr.ComCustomerTrades_BuySell WHEN 'B' THEN 1 ELSE -1 END) * tr.ComCustomerTrades_Lots ELSE 0 END) <> 0
+    OR count(*) FILTER (WHERE tr.ComCustomerTrades_TradeDate >= f) > 0
+  ORDER BY c.Commodity_Symbol, c.Commodity_ExpiryDate $$;
+
+CREATE FUNCTION obligation_trades(client text, seg int, company text, f date, t date)
+RETURNS TABLE (series_id int, trade_id int, trade_date date, buy_lots numeric, buy_units numeric, sell_lots numeric, sell_units numeric,
+  unit_price numeric, unit_brokerage numeric, net_rate numeric, amount_dr numeric, amount_cr numeric) LANGUAGE sql STABLE AS $$
+  SELECT tr.ComCustomerTrades_ProductSeriesID, tr.ComCustomerTrades_ID, tr.ComCustomerTrades_TradeDate,
+    CASE WHEN b THEN tr.ComCustomerTrades_Lots END, CASE WHEN b THEN units END,
+    CASE WHEN NOT b THEN tr.ComCustomerTrades_Lots END, CASE WHEN NOT b THEN units END,
+    tr.ComCustomerTrades_UnitPrice, tr.ComCustomerTrades_UnitBrokerage, rate,
+    CASE WHEN b THEN -(units * rate) END, CASE WHEN NOT b THEN units * rate END
+  FROM Trans_ComCustomerTrades tr JOIN Master_Commodity c ON c.Commodity_ID = tr.ComCustomerTrades_ProductSeriesID,
+    LATERAL (SELECT tr.ComCustomerTrades_BuySell = 'B' AS b, tr.ComCustomerTrades_Lots * c.Commodity_LotSize / c.Commodity_PricePer AS units) AS k,
+    LATERAL (SELECT tr.ComCustomerTrades_UnitPrice + CASE WHEN b THEN 1 ELSE -1 END * tr.ComCustomerTrades_UnitBrokerage AS rate) AS r
+  WHERE tr.ComCustomerTrades_CustomerID = client AND tr.ComCustomerTrades_SegmentID = seg AND tr.ComCustomerTrades_CompanyID = company
+    AND tr.ComCustomerTrades_TradeDate BETWEEN f AND t
+  ORDER BY tr.ComCustomerTrades_TradeDate, tr.ComCustomerTrades_ID $$;
+
+CREATE FUNCTION Report_RateDateFetch(Segment text, Companyid text)
+RETURNS TABLE ("Symbol" text, "Expiry" text, "Rate Date" text, "Settlement Price" numeric) LANGUAGE sql STABLE AS $$
+  SELECT c.Commodity_Symbol, to_char(c.Commodity_ExpiryDate, 'DD-Mon-YYYY'), to_char(p.SettlementPrice_Date, 'DD-Mon-YYYY'), p.SettlementPrice_Price
+  FROM Master_Commodity c JOIN Trans_ComSettlementPrice p ON p.SettlementPrice_ProductSeriesID = c.Commodity_ID
+  WHERE c.Commodity_SegmentID::text = Segment
+    AND p.SettlementPrice_Date = (SELECT max(SettlementPrice_Date) FROM Trans_ComSettlementPrice WHERE SettlementPrice_ProductSeriesID = c.Commodity_ID)
+  ORDER BY c.Commodity_Symbol, c.Commodity_ExpiryDate $$;
+
+-- Clients of the user's branches with trades in the period ('NA' = all clients, todate 'NA' = one date).
+CREATE FUNCTION Sp_CommClientSelect(fromdate text, todate text, segment int, Companyid text, BranchId text, ExchangeSegmentID text, ClientsID text)
+RETURNS TABLE ("Name" text, "ComCustomerTrades_CustomerID" text) LANGUAGE sql STABLE AS $$
+  SELECT DISTINCT ON (c.cnt_internalId) trim(coalesce(c.cnt_firstName, '') || ' ' || coalesce(c.cnt_lastName, '')) || ' [' || coalesce(c.cnt_UCC, '') || ']', c.cnt_internalId
+  FROM Trans_ComCustomerTrades tr JOIN tbl_master_contact c ON c.cnt_internalId = tr.ComCustomerTrades_CustomerID
+  WHERE tr.ComCustomerTrades_SegmentID = segment AND tr.ComCustomerTrades_CompanyID = Companyid
+    AND tr.ComCustomerTrades_TradeDate BETWEEN fromdate::timestamp::date AND obligation_to(fromdate, todate)
+    AND c.cnt_branchId = ANY (string_to_array(translate(BranchId, ''' ', ''), ',')::int[])
+    AND (ClientsID = 'NA' OR c.cnt_internalId = ClientsID)
+  ORDER BY c.cnt_internalId $$;
+
+-- The client's obligation: 0 series, 1 brought-forward positions, 2 trades, 3 carried-forward positions,
+-- 4 service tax on brokerage and SEBI fee, 5 transaction charges, 6 margin summary with collateral, 7 other charges.
+CREATE FUNCTION Sp_ObligationStatement(segment int, Companyid text, MasterSegment text, ClientsID text, fromdate text, todate text)
+RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
+DECLARE
+  c refcursor;
+  f date := fromdate::timestamp::date;
+  t date := obligation_to(fromdate, todate);
+BEGIN
+  CREATE TEMP TABLE tmp_series ON COMMIT DROP AS SELECT * FROM obligation_series(ClientsID, segment, Companyid, f, t);
+  OPEN c FOR SELECT series_id AS "tabProductSeriesID", symbol AS "tabSymbol", to_char(expiry, 'DD-Mon-YYYY') AS "Commodity_ExpiryDate",
+    lot_size::numeric(18,2) AS "LotsSize", price_per::numeric(18,2) AS "Priceper" FROM tmp_series;
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT series_id AS "tabProductSeriesID",
+    CASE WHEN bf_lots > 0 THEN bf_lots END::numeric(28,6) AS "BFDAYBUY", CASE WHEN bf_lots > 0 THEN bf_lots * lot_size / price_per END::numeric(28,2) AS "BFBUYVALUE",
+    CASE WHEN bf_lots < 0 THEN -bf_lots END::numeric(28,6) AS "BFDAYSELL", CASE WHEN bf_lots < 0 THEN -bf_lots * lot_size / price_per END::numeric(28,2) AS "BFSELLVALUE",
+    bf_price::numeric(28,4) AS "BFSettlementPrice", bf_price::numeric(28,4) AS "BFNETRATE",
+    CASE WHEN bf_lots > 0 THEN -(bf_lots * lot_size / price_per * bf_price) ELSE 0 END::numeric(28,6) AS "BFAMOUNTDR",
+    CASE WHEN bf_lots < 0 THEN -bf_lots * lot_size / price_per * bf_price ELSE 0 END::numeric(28,6) AS "BFAMOUNTCR"
+    FROM tmp_series WHERE bf_lots <> 0;
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT series_id AS "tabProductSeriesID", to_char(trade_date, 'DD-MM-YYYY') AS "ComCustomerTrades_TradeDate",
+    trade_id AS "ComCustomerTrades_ID", buy_lots::numeric(18,0) AS "BUYLOTS", buy_units::numeric(28,2) AS "BUYQUANTITY",
+    sell_lots::numeric(18,0) AS "SELLLOTS", sell_units::numeric(28,2) AS "SELLQUANTITY", unit_price AS "ComCustomerTrades_UnitPrice",
+    unit_brokerage AS "ComCustomerTrades_UnitBrokerage", net_rate AS "ComCustomerTrades_NetRatePerUnit",
+    amount_dr::numeric(28,6) AS "AMOUNTDR", amount_cr::numeric(28,6) AS "AMOUNTCR"
+    FROM obligation_trades(ClientsID, segment, Companyid, f, t);
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT series_id AS "tabProductSeriesID",
+    CASE WHEN cf_lots > 0 THEN cf_lots END::numeric(28,6) AS "CFDAYBUY", CASE WHEN cf_lots > 0 THEN cf_lots * lot_size / price_per END::numeric(28,2) AS "CFBUYVALUE",
+    CASE WHEN cf_lots < 0 THEN -cf_lots END::numeric(28,6) AS "CFDAYSELL", CASE WHEN cf_lots < 0 THEN -cf_lots * lot_size / price_per END::numeric(28,2) AS "CFSELLVALUE",
+    cf_price::numeric(28,4) AS "CFSettlementPrice", cf_price::numeric(28,4) AS "CFNETRATE",
+    CASE WHEN cf_lots > 0 THEN -(cf_lots * lot_size / price_per * cf_price) ELSE 0 END::numeric(28,6) AS "CFAMOUNTDR",
+    CASE WHEN cf_lots < 0 THEN -cf_lots * lot_size / price_per * cf_price ELSE 0 END::numeric(28,6) AS "CFAMOUNTCR"
+    FROM tmp_series;
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT sum(Charges_ServiceTaxOnBrokerage) AS "Servicetaxonbrkg", sum(Charges_SebiFee) AS "SebiFee" FROM obligation_charges(ClientsID, segment, Companyid, f, t);
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT sum(Charges_TransactionCharges) AS "Temp_TranCharge", sum(Charges_ServiceTaxOnTranCharges) AS "charges" FROM obligation_charges(ClientsID, segment, Companyid, f, t);
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT * FROM obligation_margin(ClientsID, segment, Companyid, t);
+  RETURN NEXT c;
+  c := NULL; OPEN c FOR SELECT min(Charges_OtherChargesName) AS "Temp_OtherchargesName", sum(Charges_OtherCharges) AS "Temp_OtherchargesResult",
+    sum(Charges_ServiceTaxOnOtherCharges) AS "othercharges" FROM obligation_charges(ClientsID, segment, Companyid, f, t)
+    WHERE Charges_OtherCharges IS NOT NULL HAVING count(*) > 0;
+  RETURN NEXT c;
+END $$;
+
+CREATE FUNCTION obligation_charges(client text, seg int, company text, f date, t date) RETURNS SETOF Trans_ComClientCharges LANGUAGE sql STABLE AS $$
+  SELECT * FROM Trans_ComClientCharges WHERE Charges_CustomerID = client AND Charges_SegmentID = seg AND Charges_CompanyID = company AND Charges_Date BETWEEN f AND t $$;
+
+-- The client's margins on the last margin date up to t, with the collateral held then.
+CREATE FUNCTION obligation_margin(client text, seg int, company text, t date)
+RETURNS TABLE ("ComMarginSummary_InitialMargin" numeric, "ComMarginSummary_AdditionalMargin" numeric, "ComMarginSummary_TenderMargin" numeric,
+  "ComMarginSummary_DeliveryMargin" numeric, "ComMarginSummary_SpreadMargin" numeric, "ComMarginSummary_TotalMargin" numeric, "coleteral" numeric)
+LANGUAGE sql STABLE AS $$
+  SELECT m.ComMarginSummary_InitialMargin, m.ComMarginSummary_AdditionalMargin, m.ComMarginSummary_TenderMargin, m.ComMarginSummary_DeliveryMargin,
+    m.ComMarginSummary_SpreadMargin, m.ComMarginSummary_InitialMargin + m.ComMarginSummary_AdditionalMargin + m.ComMarginSummary_TenderMargin
+      + m.ComMarginSummary_DeliveryMargin + m.ComMarginSummary_SpreadMargin,
+    coalesce((SELECT sum(Collateral_Value) FROM Trans_ComCollateral WHERE Collateral_CustomerID = client AND Collateral_SegmentID = seg
+      AND Collateral_CompanyID = company AND Collateral_Date <= t), 0)::numeric(18,2)
+  FROM Trans_ComMarginSummary m
+  WHERE m.ComMarginSummary_CustomerID = client AND m.ComMarginSummary_SegmentID = seg AND m.ComMarginSummary_CompanyID = company AND m.ComMarginSummary_Date <= t
+  ORDER BY m.ComMarginSummary_Date DESC LIMIT 1 $$;
+
+-- A figure as the print code reads it: its zero text when there is none.
+CREATE FUNCTION obligation_text(v numeric, zero text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+  SELECT CASE WHEN coalesce(v, 0) = 0 THEN zero ELSE v::text END $$;
+
+-- The print data: one row per client (of the quoted list ClientsID) and series, with the client's charges,
+-- MTM total and margins on each row; the page fills the balance columns.
+CREATE FUNCTION Sp_ObligationStatement_CRYSTAL(fromdate text, todate text, segment int, Companyid text, MasterSegment text, ClientsID text)
+RETURNS TABLE ("tabcustomerID" text, "ClientName" text, "tabSymbol" text, "Commodity_ExpiryDate" text, "LotsSize" text, "Priceper" text,
+  "BFDAYBUY" text, "BFBUYVALUE" text, "BFDAYSELL" text, "BFSELLVALUE" text, "BFSettlementPrice" text, "BFNETRATE" text, "BFAMOUNTDR" text, "BFAMOUNTCR" text,
+  "BUYLOTS" text, "BUYQUANTITY" text, "SELLLOTS" text, "SELLQUANTITY" text, "ComCustomerTrades_UnitPrice" text, "ComCustomerTrades_UnitBrokerage" text,
+  "ComCustomerTrades_NetRatePerUnit" text, "AMOUNTDR" text, "AMOUNTCR" text,
+  "CFDAYBUY" text, "CFBUYVALUE" text, "CFDAYSELL" text, "CFSELLVALUE" text, "CFSettlementPrice" text, "CFNETRATE" text, "CFAMOUNTDR" text, "CFAMOUNTCR" text,
+  "mtm" text, "mtmtotal" text, "Servicetaxonbrkg" text, "SEBIFEE" text, "trancharge" text, "STaxOnTrnCharges" text, "Temp_OtherchargesName" text,
+  "Temp_OtherchargesResult" text, "othercharges" text, "TotalCharges" text, "InitialMargin" text, "AdditionalMargin" text, "TenderMargin" text,
+  "DeliveryMargin" text, "SpreadMargin" text, "TotalMargin" text, "coleteral" text, "totalpayreceive" text) LANGUAGE sql STABLE AS $$
+  WITH period AS (SELECT fromdate::timestamp::date AS f, obligation_to(fromdate, todate) AS t),
+  clients AS (SELECT client FROM unnest(string_to_array(translate(ClientsID, ''' ', ''), ',')) AS client),
+  series AS (
+    SELECT cl.client, s.*, tr.*,
+      coalesce(tr.cr, 0) + coalesce(tr.dr, 0)
+        + CASE WHEN s.bf_lots < 0 THEN -s.bf_lots ELSE 0 END * s.lot_size / s.price_per * coalesce(s.bf_price, 0)
+        - CASE WHEN s.bf_lots > 0 THEN s.bf_lots ELSE 0 END * s.lot_size / s.price_per * coalesce(s.bf_price, 0)
+        + s.cf_lots * s.lot_size / s.price_per * coalesce(s.cf_price, 0) AS series_mtm
+    FROM clients cl CROSS JOIN period p
+    CROSS JOIN LATERAL obligation_series(cl.client, segment, Companyid, p.f, p.t) s
+    CROSS JOIN LATERAL (SELECT sum(buy_lots) AS buy_lots, sum(buy_units) AS buy_units, sum(sell_lots) AS sell_lots, sum(sell_units) AS sell_units,
+        avg(unit_price) AS unit_price, avg(unit_brokerage) AS unit_brokerage, avg(net_rate) AS net_rate, sum(amount_dr) AS dr, sum(amount_cr) AS cr
+      FROM obligation_trades(cl.client, segment, Companyid, p.f, p.t) x WHERE x.series_id = s.series_id) tr),
+  charges AS (
+    SELECT cl.client, sum(Charges_ServiceTaxOnBrokerage) AS stax, sum(Charges_SebiFee) AS sebi, sum(Charges_TransactionCharges) AS tran,
+      sum(Charges_ServiceTaxOnTranCharges) AS staxtran, min(Charges_OtherChargesName) AS other_name, sum(Charges_OtherCharges) AS other,
+      sum(Charges_ServiceTaxOnOtherCharges) AS staxother
+    FROM clients cl CROSS JOIN period p LEFT JOIN LATERAL obligation_charges(cl.client, segment, Companyid, p.f, p.t) ch ON true GROUP BY cl.client)
+  SELECT s.client, trim(coalesce(c.cnt_firstName, '') || ' ' || coalesce(c.cnt_lastName, '')), s.symbol, to_char(s.expiry, 'DD-Mon-YYYY'),
+    s.lot_size::numeric(18,2)::text, s.price_per::numeric(18,2)::text,
+    obligation_text(CASE WHEN s.bf_lots > 0 THEN s.bf_lots END::numeric(28,6), '0.000000'),
+    obligation_text(CASE WHEN s.bf_lots > 0 THEN s.bf_lots * s.lot_size / s.price_per END::numeric(28,2), '0.00'),
+    obligation_text(CASE WHEN s.bf_lots < 0 THEN -s.bf_lots END::numeric(28,6), '0.000000'),
+    obligation_text(CASE WHEN s.bf_lots < 0 THEN -s.bf_lots * s.lot_size / s.price_per END::numeric(28,2), '0.00'),
+    obligation_text(CASE WHEN s.bf_lots <> 0 THEN s.bf_price END, '0.0'), obligation_text(CASE WHEN s.bf_lots <> 0 THEN s.bf_price END, '0.0'),
+    obligation_text(CASE WHEN s.bf_lots > 0 THEN -(s.bf_lots * s.lot_size / s.price_per * s.bf_price) END::numeric(28,6), '0.000000'),
+    obligation_text(CASE WHEN s.bf_lots < 0 THEN -s.bf_lots * s.lot_size / s.price_per * s.bf_price END::numeric(28,6), '0.000000'),
+    obligation_text(s.buy_lots, '0.0'), obligation_text(s.buy_units::numeric(28,2), '0.0'), obligation_text(s.sell_lots, '0.0'), obligation_text(s.sell_units::numeric(28,2), '0.0'),
+    s.unit_price::numeric(28,4)::text, obligation_text(s.unit_brokerage::numeric(28,4), '0.0'), s.net_rate::numeric(28,4)::text,
+    obligation_text(s.dr::numeric(28,2), '0.0'), obligation_text(s.cr::numeric(28,2), '0.0'),
+    obligation_text(CASE WHEN s.cf_lots > 0 THEN s.cf_lots END::numeric(28,6), '0.000000'),
+    obligation_text(CASE WHEN s.cf_lots > 0 THEN s.cf_lots * s.lot_size / s.price_per END::numeric(28,2), '0.00'),
+    obligation_text(CASE WHEN s.cf_lots < 0 THEN -s.cf_lots END::numeric(28,6), '0.000000'),
+    obligation_text(CASE WHEN s.cf_lots < 0 THEN -s.cf_lots * s.lot_size / s.price_per END::numeric(28,2), '0.00'),
+    obligation_text(s.cf_price, '0.0'), obligation_text(s.cf_price, '0.0'),
+    obligation_text(CASE WHEN s.cf_lots > 0 THEN -(s.cf_lots * s.lot_size / s.price_per * s.cf_price) END::numeric(28,6), '0.000000'),
+    obligation_text(CASE WHEN s.cf_lots < 0 THEN -s.cf_lots * s.lot_size / s.price_per * s.cf_price END::numeric(28,6), '0.000000'),
+    s.series_mtm::numeric(28,2)::text, (sum(s.series_mtm) OVER (PARTITION BY s.client))::numeric(28,2)::text,
+    ch.stax::text, ch.sebi::text, ch.tran::text, ch.staxtran::text, ch.other_name, ch.other::text, ch.staxother::text,
+    (coalesce(ch.stax, 0) + coalesce(ch.sebi, 0) + coalesce(ch.tran, 0) + coalesce(ch.staxtran, 0) + coalesce(ch.other, 0) + coalesce(ch.staxother, 0))::text,
+    m."ComMarginSummary_InitialMargin"::text, m."ComMarginSummary_AdditionalMargin"::text, m."ComMarginSummary_TenderMargin"::text,
+    m."ComMarginSummary_DeliveryMargin"::text, m."ComMarginSummary_SpreadMargin"::text, m."ComMarginSummary_TotalMargin"::text,
+    coalesce(m.coleteral, 0)::text, NULL::text
+  FROM series s JOIN charges ch ON ch.client = s.client JOIN tbl_master_contact c ON c.cnt_internalId = s.client CROSS JOIN period p
+  LEFT JOIN LATERAL obligation_margin(s.client, segment, Companyid, p.t) m ON true
+  ORDER BY s.client, s.symbol, s.expiry $$;

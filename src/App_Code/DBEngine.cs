@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Web;
 
@@ -121,7 +122,12 @@ public class DBEngine
                 message.Subject = subject;
                 message.Body = body;
                 message.IsBodyHtml = true;
-                new SmtpClient().Send(message);
+                SmtpClient client = new SmtpClient();
+                // Mono's SmtpClient doesn't take the delivery method from <mailSettings>: apply it here.
+                SmtpSection settings = (SmtpSection)ConfigurationManager.GetSection("system.net/mailSettings/smtp");
+                client.DeliveryMethod = settings.DeliveryMethod;
+                client.PickupDirectoryLocation = settings.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                client.Send(message);
             }
             return true;
         }
