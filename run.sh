@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
 # Starts or stops the site: PostgreSQL, the SQL Server stand-in, the Mono FastCGI server and nginx.
-#   ./run.sh start | stop
+#   ./run.sh start | stop        (RESET_DB=1 ./run.sh start begins on a new, empty database)
 # Ports: SITE_PORT (nginx, default 8080), FASTCGI_PORT (9000), PG_PORT (55432); the SQL Server
 # stand-in listens on 14330, the port named in src/web.config.
 set -e
@@ -23,6 +23,7 @@ start() {
   fi
   runuser -u postgres -- "$PG_BIN/pg_ctl" -D "$PGDATA" -l "$PGDATA/log" -w \
     -o "-p $PG_PORT -k $PGDATA -c listen_addresses=127.0.0.1" start >/dev/null
+  if [ -n "$RESET_DB" ]; then "$PG_BIN/dropdb" --if-exists -h 127.0.0.1 -p "$PG_PORT" -U postgres backoffice; fi
   if ! "$PG_BIN/psql" -h 127.0.0.1 -p "$PG_PORT" -U postgres -tAc "select 1 from pg_database where datname='backoffice'" | grep -q 1; then
     "$PG_BIN/createdb" -h 127.0.0.1 -p "$PG_PORT" -U postgres backoffice
     "$PG_BIN/psql" -q -v ON_ERROR_STOP=1 -h 127.0.0.1 -p "$PG_PORT" -U postgres -d backoffice -f db/schema.sql >/dev/null
@@ -63,7 +64,7 @@ CONF
   nginx -c "$RUN/nginx/nginx.conf"
 
   for _ in $(seq 1 120); do
-    if curl -s -o /dev/null "http://127.0.0.1:$SITE_PORT/Login.aspx"; then
+    if [ "$(curl -s -o /dev/null -w "%{http_code}" "http://127.0.0.1:$SITE_PORT/Login.aspx")" = 200 ]; then
       echo "Site up: sign in at http://127.0.0.1:$SITE_PORT/Login.aspx"
       return 0
     fi
