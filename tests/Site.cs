@@ -79,6 +79,8 @@ public sealed class Browser
 
     public async Task<string> Get(string url) => await Read(await http.GetAsync(url));
 
+    public async Task<string> GetText(string url) => await (await http.GetAsync(url)).Content.ReadAsStringAsync();
+
     /// <summary>Posts the current page's form back with the given fields changed.</summary>
     public async Task<string> Post(Dictionary<string, string> fields)
     {
