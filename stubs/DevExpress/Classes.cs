@@ -72,7 +72,7 @@ function dxFlush() {
             base.OnLoad(e);
             string queued = Page.IsPostBack ? Page.Request.Form["__DXCALLBACKS"] : null;
             if (string.IsNullOrEmpty(queued)) return;
-            foreach (string entry in queued.Split('\n'))
+            foreach (string entry in queued.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
                 string[] part = entry.Split(new[] { '\t' }, 2);
                 if (part.Length == 2 && part[0] == UniqueID) OnCallbackRaised(part[1]);
