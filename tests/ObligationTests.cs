@@ -46,7 +46,7 @@ public class ObligationTests
         Assert.Contains("Total MTM/FinSett for All Contract : 9,550.00", summary);
         Assert.Contains("Net Fund Adjustment For the Period 2,500.00", summary);
         Assert.Contains("Net Amount Payable To You: 112,040.50", summary);
-        Assert.Contains("displaydate('09-Dec-2026 to 12-Dec-2026')", b.Page);
+        Assert.Contains("displaydate('09-Dec-2026 to 12-Dec-2026');", b.Page);
     }
 
     [Fact]

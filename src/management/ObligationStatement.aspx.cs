@@ -878,12 +878,12 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
             if (ddldate.SelectedItem.Value == "0")
             {
                 string date = oconverter.ArrangeDate2(dtfor.Value.ToString());
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "')", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "');", true);
             }
             else
             {
                 string date = oconverter.ArrangeDate2(dtfrom.Value.ToString()) + " to " + oconverter.ArrangeDate2(dtto.Value.ToString());
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "')", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "');", true);
             }
             ScriptManager.RegisterStartupScript(this, this.GetType(), "displaygrid", "displayresult();", true);
         }
@@ -1511,12 +1511,12 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
         if (ddldate.SelectedItem.Value == "0")
         {
             date = oconverter.ArrangeDate2(dtfor.Value.ToString());
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "')", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "');", true);
         }
         else
         {
             date = oconverter.ArrangeDate2(dtfrom.Value.ToString()) + " to " + oconverter.ArrangeDate2(dtto.Value.ToString());
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "')", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "');", true);
         }
 
 
@@ -1537,7 +1537,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 CName.Text = dtClients.Rows[0]["Name"].ToString();
                 CID.Value = dtClients.Rows[0]["ComCustomerTrades_CustomerID"].ToString();
                 bindTable();
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct7", "displaydate('" + date + "')", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct7", "displaydate('" + date + "');", true);
             }
             else
             {
@@ -1548,7 +1548,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 CName.Text = dtClients.Rows[0]["Name"].ToString();
                 CID.Value = dtClients.Rows[0]["ComCustomerTrades_CustomerID"].ToString();
                 bindTable();
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct9", "displaydate('" + date + "')", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct9", "displaydate('" + date + "');", true);
             }
         }
 
@@ -2242,12 +2242,12 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
             if (ddldate.SelectedItem.Value == "0")
             {
                 string date = oconverter.ArrangeDate2(dtfor.Value.ToString());
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "')", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "');", true);
             }
             else
             {
                 string date = oconverter.ArrangeDate2(dtfrom.Value.ToString()) + " to " + oconverter.ArrangeDate2(dtto.Value.ToString());
-                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "')", true);
+                ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + date + "');", true);
             }
             ScriptManager.RegisterStartupScript(this, this.GetType(), "displaygrid", "displayresult();", true);
         }
