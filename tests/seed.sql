@@ -1,5 +1,5 @@
 -- The tests' own rows (password of every user: secret)
-INSERT INTO tbl_master_userGroup (grp_id, grp_name) VALUES (1, 'Back office'), (2, 'No pages');
+INSERT INTO tbl_master_userGroup (grp_name) VALUES ('Back office'), ('No pages');
 INSERT INTO tbl_trans_access SELECT 1, mnu_id FROM tbl_trans_menu;
 INSERT INTO tbl_master_user (user_loginId, user_password, user_name, user_group, user_branchHierarchy, user_lastSegment, user_ExchangeSegmentID, user_LastCompany, user_LastFinYear)
 SELECT login, encode(sha256('secret'::bytea), 'hex'), login, grp, '1,2', seg, '5', 'COR0001', '2026-2027'
