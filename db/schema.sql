@@ -161,33 +161,39 @@ RETURNS TABLE (batch_number text, record_type text, line_number text, "DFPInstru
     nsdl_qty(sum(NsdlOffline_Quantity), qty_digits)
   FROM nsdl_batch_rows(batch_num, batchdate, dpid) $$;
 
--- The batch file records, old DPM layout: header, Delivery Out(R), Delivery Out(IR), DFP (Market and Off-Market),
--- Inter-Settlement, Inter-Depository, Demat, trailer; quantities 12+3 digits, line numbers 5 digits.
-CREATE FUNCTION sp_nsdl_export(batch_num text, operatorid text, batchdate text, dpid text) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE c refcursor; types int[];
+-- The batch file records: header, Delivery Out(R), Delivery Out(IR), DFP (Market and Off-Market), Inter-Settlement,
+-- Inter-Depository, [new layout: CM pool to pool,] Demat, trailer. The old DPM layout has quantities of 12+3 digits and
+-- line numbers of 5 digits, the new one 15+3 and 6, and a CM pool total in its trailer.
+CREATE FUNCTION nsdl_export(batch_num text, batch_user text, batchdate text, dpid text, new_layout boolean) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
+DECLARE
+  c refcursor;
+  types int[];
+  qty_digits int := CASE WHEN new_layout THEN 15 ELSE 12 END;
+  line_digits int := CASE WHEN new_layout THEN 6 ELSE 5 END;
 BEGIN
-  PERFORM nsdl_assign_batch(batch_num, operatorid, batchdate, dpid);
-  OPEN c FOR SELECT * FROM nsdl_header(batch_num, operatorid, batchdate, dpid, 5); RETURN NEXT c;
-  FOREACH types SLICE 1 IN ARRAY ARRAY[[61, 61, 61], [62, 62, 62], [1, 2, 2], [5, 5, 5], [31, 32, 4], [12, 12, 12]] LOOP
-    c := NULL; OPEN c FOR SELECT * FROM nsdl_detail(batch_num, batchdate, dpid, types, 12, 5); RETURN NEXT c;
+  PERFORM nsdl_assign_batch(batch_num, batch_user, batchdate, dpid);
+  OPEN c FOR SELECT * FROM nsdl_header(batch_num, batch_user, batchdate, dpid, line_digits); RETURN NEXT c;
+  FOREACH types SLICE 1 IN ARRAY CASE WHEN new_layout
+      THEN ARRAY[[61, 61, 61], [62, 62, 62], [1, 2, 2], [5, 5, 5], [31, 32, 4], [7, 7, 7], [12, 12, 12]]
+      ELSE ARRAY[[61, 61, 61], [62, 62, 62], [1, 2, 2], [5, 5, 5], [31, 32, 4], [12, 12, 12]] END LOOP
+    c := NULL; OPEN c FOR SELECT * FROM nsdl_detail(batch_num, batchdate, dpid, types, qty_digits, line_digits); RETURN NEXT c;
   END LOOP;
-  c := NULL; OPEN c FOR SELECT batch_number, record_type, line_number, "DFPInstructionTotalQty", "DematInstructionTotalQty", "InterDepositoryDeliveryQty",
-    "DeliveryOutInstructionTotalQty", "IrreversibleDeliveryOutTotalQty", "InterSettlementInstructionTotalQty", "GrandTotalQty"
-    FROM nsdl_trailer(batch_num, batchdate, dpid, 12, 5);
+  c := NULL;
+  IF new_layout THEN
+    OPEN c FOR SELECT * FROM nsdl_trailer(batch_num, batchdate, dpid, qty_digits, line_digits);
+  ELSE
+    OPEN c FOR SELECT batch_number, record_type, line_number, "DFPInstructionTotalQty", "DematInstructionTotalQty", "InterDepositoryDeliveryQty",
+      "DeliveryOutInstructionTotalQty", "IrreversibleDeliveryOutTotalQty", "InterSettlementInstructionTotalQty", "GrandTotalQty"
+      FROM nsdl_trailer(batch_num, batchdate, dpid, qty_digits, line_digits);
+  END IF;
   RETURN NEXT c;
 END $$;
 
--- The same in the new DPM layout: CM pool to pool before Demat, quantities 15+3 digits, line numbers 6 digits.
-CREATE FUNCTION sp_nsdl_export_new(batch_num text, BatchGenerateUser text, batchdate text, dpid text) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
-DECLARE c refcursor; types int[];
-BEGIN
-  PERFORM nsdl_assign_batch(batch_num, BatchGenerateUser, batchdate, dpid);
-  OPEN c FOR SELECT * FROM nsdl_header(batch_num, BatchGenerateUser, batchdate, dpid, 6); RETURN NEXT c;
-  FOREACH types SLICE 1 IN ARRAY ARRAY[[61, 61, 61], [62, 62, 62], [1, 2, 2], [5, 5, 5], [31, 32, 4], [7, 7, 7], [12, 12, 12]] LOOP
-    c := NULL; OPEN c FOR SELECT * FROM nsdl_detail(batch_num, batchdate, dpid, types, 15, 6); RETURN NEXT c;
-  END LOOP;
-  c := NULL; OPEN c FOR SELECT * FROM nsdl_trailer(batch_num, batchdate, dpid, 15, 6); RETURN NEXT c;
-END $$;
+CREATE FUNCTION sp_nsdl_export(batch_num text, operatorid text, batchdate text, dpid text) RETURNS SETOF refcursor LANGUAGE sql AS $$
+  SELECT * FROM nsdl_export(batch_num, operatorid, batchdate, dpid, false) $$;
+
+CREATE FUNCTION sp_nsdl_export_new(batch_num text, BatchGenerateUser text, batchdate text, dpid text) RETURNS SETOF refcursor LANGUAGE sql AS $$
+  SELECT * FROM nsdl_export(batch_num, BatchGenerateUser, batchdate, dpid, true) $$;
 
 CREATE FUNCTION sp_Insert_ExportFiles(userid text, segid text, file_type text, file_name text, batch_number text, file_path text) RETURNS void LANGUAGE sql AS $$
   INSERT INTO tbl_trans_exportFiles (ef_userId, ef_segId, ef_fileType, ef_fileName, ef_batchNumber, ef_filePath)

@@ -100,14 +100,9 @@ static class Program
     static void Run(NpgsqlConnection pg, TokenWriter reply, Action work)
     {
         try { work(); }
-        catch (PostgresException e)
-        {
-            reply.Error(e.MessageText + (e.Detail != null ? " (" + e.Detail + ")" : ""));
-            reply.Done(2, 0);
-        }
         catch (Exception e) when (e is NpgsqlException or NotSupportedException or InvalidOperationException or FormatException)
         {
-            reply.Error(e.Message);
+            reply.Error(e is PostgresException p ? p.MessageText + (p.Detail != null ? " (" + p.Detail + ")" : "") : e.Message);
             reply.Done(2, 0);
         }
     }
@@ -120,7 +115,7 @@ static class Program
         string proc = nameLength == 0xFFFF ? (r.UShort() == 10 ? "sp_executesql" : "") : r.Unicode(nameLength);
         r.UShort(); // option flags
         var parameters = new List<(string name, object value)>();
-        while (!r.AtEnd && r.Position < data.Length) parameters.Add(r.Parameter());
+        while (!r.AtEnd) parameters.Add(r.Parameter());
         proc = proc.Replace("[", "").Replace("]", "");
         if (proc.StartsWith("dbo.", StringComparison.OrdinalIgnoreCase)) proc = proc.Substring(4);
         if (proc.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))

@@ -15,7 +15,7 @@ static class TSql
         var result = new StringBuilder();
         string limit = null;
         int at = 0;
-        foreach (Match m in Literal.Matches(sql + " "))
+        foreach (Match m in Literal.Matches(sql))
         {
             result.Append(RewriteCode(sql.Substring(at, m.Index - at), ref limit)).Append(m.Value);
             at = m.Index + m.Length;
