@@ -50,7 +50,7 @@ public class ObligationTests
     }
 
     [Fact]
-    public async Task NextLastAndFirstMoveBetweenClients()
+    public async Task NextLastFirstAndTheClientChoiceMoveBetweenClients()
     {
         var b = await Screen(OneDate);
         await b.Post(new(OneDate) { ["ASPxNext"] = "Next" });
@@ -61,6 +61,10 @@ public class ObligationTests
         Assert.Contains("1 of 2 Record.", b.Page);
         await b.Post(new(OneDate) { ["ASPxLast"] = "Last" });
         Assert.Contains("2 of 2 Record.", b.Page);
+        await b.Post(new(OneDate) { ["rbUser"] = "S", ["clientid"] = "CL002", ["btnScreen"] = "Show" });
+        Assert.Contains("1 of 1 Record.", b.Page);
+        await b.Post(new(OneDate) { ["rbUser"] = "A", ["btnScreen"] = "Show" });
+        Assert.Contains("1 of 2 Record.", b.Page);
     }
 
     [Fact]

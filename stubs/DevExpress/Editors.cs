@@ -115,7 +115,7 @@ namespace DevExpress.Web.ASPxEditors
         }
     }
 
-    /// <summary>Items kept across postbacks, the posted choice, and items bound from a DataSourceID.</summary>
+    /// <summary>Items bound from a DataSourceID, kept across postbacks; markup items; the posted choice.</summary>
     [ParseChildren(true)]
     public abstract class ASPxListEdit : ASPxWebControl, IPostBackDataHandler
     {
@@ -175,6 +175,7 @@ namespace DevExpress.Web.ASPxEditors
         {
             Pair state = (Pair)savedState;
             base.LoadViewState(state.First);
+            if (string.IsNullOrEmpty(DataSourceID)) return; // markup items stay as the page built them
             items.Clear();
             foreach (Pair item in (ArrayList)state.Second) items.Add((string)item.First, item.Second);
         }
