@@ -88,7 +88,8 @@ END $$;
 
 -- NSDL DP instructions of a day, their batches and the export-file register.
 -- Instruction types: 1 Market, 2 Off-Market, 31 Inter-Depository(Mkt.)(E), 32 Inter-Depository(Mkt.)(N),
--- 4 Inter-Depository(OffMkt.), 5 Inter-Settlement, 61 Delivery Out(R), 62 Delivery Out(IR), 7 CM pool to pool, 12 Demat
+-- 4 Inter-Depository(OffMkt.), 5 Inter-Settlement, 61 Delivery Out(R), 62 Delivery Out(IR), 7 CM pool to pool, 12 Demat;
+-- the old DPM layout's delivery out: 10 Reversible, 11 IR-Reversible
 CREATE TABLE Trans_nsdlOffline (
   NsdlOffline_ID serial PRIMARY KEY, NsdlOffline_DPID text NOT NULL, NsdlOffline_TransactionType int NOT NULL,
   NsdlOffline_TransactionDate datetime NOT NULL, NsdlOffline_BenAccountNumber text NOT NULL, NsdlOffline_ISIN text NOT NULL,
@@ -105,7 +106,8 @@ CREATE TABLE tbl_trans_exportFiles (
 CREATE FUNCTION nsdl_type_name(t int) RETURNS text LANGUAGE sql IMMUTABLE AS $$
   SELECT CASE t WHEN 1 THEN 'Market' WHEN 2 THEN 'Off-Market' WHEN 31 THEN 'Inter-Depository(Mkt.)(E)'
     WHEN 32 THEN 'Inter-Depository(Mkt.)(N)' WHEN 4 THEN 'Inter-Depository(OffMkt.)' WHEN 5 THEN 'Inter-Settlement'
-    WHEN 61 THEN 'Delivery Out(R)' WHEN 62 THEN 'Delivery Out(IR)' WHEN 7 THEN 'CM pool to pool' WHEN 12 THEN 'Demat' END $$;
+    WHEN 61 THEN 'Delivery Out(R)' WHEN 62 THEN 'Delivery Out(IR)' WHEN 7 THEN 'CM pool to pool' WHEN 12 THEN 'Demat'
+    WHEN 10 THEN 'Reversible' WHEN 11 THEN 'IR-Reversible' END $$;
 
 CREATE FUNCTION show_batch_nsdl(batchdate text, DpID text)
 RETURNS TABLE ("ExecutionDate" text, "InstructionType" text, "DpID" text, "Quantity" bigint) LANGUAGE sql STABLE AS $$
@@ -146,7 +148,7 @@ RETURNS TABLE (batch_number text, record_type text, line_number text, transactio
     lpad(NsdlOffline_ID::text, 10, '0')
   FROM nsdl_batch_rows(batch_num, batchdate, dpid) WHERE NsdlOffline_TransactionType = ANY (types) $$;
 
-CREATE FUNCTION nsdl_trailer(batch_num text, batchdate text, dpid text, qty_digits int, line_digits int)
+CREATE FUNCTION nsdl_trailer(batch_num text, batchdate text, dpid text, qty_digits int, line_digits int, delivery_out int[])
 RETURNS TABLE (batch_number text, record_type text, line_number text, "DFPInstructionTotalQty" text, "DematInstructionTotalQty" text,
   "InterDepositoryDeliveryQty" text, "DeliveryOutInstructionTotalQty" text, "IrreversibleDeliveryOutTotalQty" text,
   "InterSettlementInstructionTotalQty" text, "CMpoolDeliveryQty" text, "GrandTotalQty" text) LANGUAGE sql STABLE AS $$
@@ -154,14 +156,14 @@ RETURNS TABLE (batch_number text, record_type text, line_number text, "DFPInstru
     nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType IN (1, 2)), qty_digits),
     nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = 12), qty_digits),
     nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType IN (31, 32, 4)), qty_digits),
-    nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = 61), qty_digits),
-    nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = 62), qty_digits),
+    nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = delivery_out[1]), qty_digits),
+    nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = delivery_out[2]), qty_digits),
     nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = 5), qty_digits),
     nsdl_qty(sum(NsdlOffline_Quantity) FILTER (WHERE NsdlOffline_TransactionType = 7), qty_digits),
     nsdl_qty(sum(NsdlOffline_Quantity), qty_digits)
   FROM nsdl_batch_rows(batch_num, batchdate, dpid) $$;
 
--- The batch file records: header, Delivery Out(R), Delivery Out(IR), DFP (Market and Off-Market), Inter-Settlement,
+-- The batch file records: header, Delivery Out(R) and (IR) (old layout: Reversible and IR-Reversible), DFP (Market and Off-Market), Inter-Settlement,
 -- Inter-Depository, [new layout: CM pool to pool,] Demat, trailer. The old DPM layout has quantities of 12+3 digits and
 -- line numbers of 5 digits, the new one 15+3 and 6, and a CM pool total in its trailer.
 CREATE FUNCTION nsdl_export(batch_num text, batch_user text, batchdate text, dpid text, new_layout boolean) RETURNS SETOF refcursor LANGUAGE plpgsql AS $$
@@ -175,16 +177,16 @@ BEGIN
   OPEN c FOR SELECT * FROM nsdl_header(batch_num, batch_user, batchdate, dpid, line_digits); RETURN NEXT c;
   FOREACH types SLICE 1 IN ARRAY CASE WHEN new_layout
       THEN ARRAY[[61, 61, 61], [62, 62, 62], [1, 2, 2], [5, 5, 5], [31, 32, 4], [7, 7, 7], [12, 12, 12]]
-      ELSE ARRAY[[61, 61, 61], [62, 62, 62], [1, 2, 2], [5, 5, 5], [31, 32, 4], [12, 12, 12]] END LOOP
+      ELSE ARRAY[[10, 10, 10], [11, 11, 11], [1, 2, 2], [5, 5, 5], [31, 32, 4], [12, 12, 12]] END LOOP
     c := NULL; OPEN c FOR SELECT * FROM nsdl_detail(batch_num, batchdate, dpid, types, qty_digits, line_digits); RETURN NEXT c;
   END LOOP;
   c := NULL;
   IF new_layout THEN
-    OPEN c FOR SELECT * FROM nsdl_trailer(batch_num, batchdate, dpid, qty_digits, line_digits);
+    OPEN c FOR SELECT * FROM nsdl_trailer(batch_num, batchdate, dpid, qty_digits, line_digits, ARRAY[61, 62]);
   ELSE
     OPEN c FOR SELECT batch_number, record_type, line_number, "DFPInstructionTotalQty", "DematInstructionTotalQty", "InterDepositoryDeliveryQty",
       "DeliveryOutInstructionTotalQty", "IrreversibleDeliveryOutTotalQty", "InterSettlementInstructionTotalQty", "GrandTotalQty"
-      FROM nsdl_trailer(batch_num, batchdate, dpid, qty_digits, line_digits);
+      FROM nsdl_trailer(batch_num, batchdate, dpid, qty_digits, line_digits, ARRAY[10, 11]);
   END IF;
   RETURN NEXT c;
 END $$;

@@ -60,5 +60,14 @@ public class NsdlBatchTests
         Assert.Contains("INE009A01021000000000100000", lines[1]);
         Assert.StartsWith("005020200002002", lines[2]);
         Assert.Equal("0050203" + "00000" + "000000000150000" + string.Concat(Enumerable.Repeat("000000000000000", 5)) + "000000000150000", lines[3]);
+
+        var b = await Show("13-12-2026");
+        Assert.EndsWith("Market IN300001 30 13-12-2026 Reversible IN300001 6 13-12-2026 IR-Reversible IN300001 4", b.Text("gridSummary"));
+        (_, lines) = await Create("13-12-2026", "503", "Old");
+        Assert.Equal(4, lines.Length);
+        Assert.StartsWith("005030200001010", lines[1]);
+        Assert.Contains("INE009A01021000000000006000", lines[1]);
+        Assert.Equal("0050303" + "00000" + "000000000030000" + "000000000000000" + "000000000000000" + "000000000006000" + "000000000000000" + "000000000000000" + "000000000036000", lines[3]);
+        Assert.Equal("503,", Site.Scalar("select string_agg(coalesce(NsdlOffline_BatchNumber, ''), ',' order by NsdlOffline_TransactionType) from Trans_nsdlOffline where NsdlOffline_TransactionDate = '2026-12-13' and NsdlOffline_TransactionType in (10, 11)"));
     }
 }

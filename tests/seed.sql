@@ -46,3 +46,6 @@ INSERT INTO Trans_nsdlOffline (NsdlOffline_DPID, NsdlOffline_TransactionType, Ns
   NsdlOffline_Quantity, NsdlOffline_CounterDPID, NsdlOffline_CounterBenAccount, NsdlOffline_OtherCMBPID)
 SELECT 'IN300001', t, d, '1000000' || t, 'INE009A01021', q, 'IN300002', '20000001', CASE WHEN t = 1 THEN 'IN555555' END
 FROM (VALUES (1, 100), (2, 50), (31, 7), (4, 3), (5, 20)) AS i(t, q), (VALUES (date '2026-12-10'), (date '2026-12-11'), (date '2026-12-12')) AS days(d);
+-- the 13th: Market and the old layout's delivery out, Reversible and IR-Reversible
+INSERT INTO Trans_nsdlOffline (NsdlOffline_DPID, NsdlOffline_TransactionType, NsdlOffline_TransactionDate, NsdlOffline_BenAccountNumber, NsdlOffline_ISIN, NsdlOffline_Quantity, NsdlOffline_OtherCMBPID)
+SELECT 'IN300001', t, '2026-12-13', '1000000' || t, 'INE009A01021', q, CASE WHEN t = 1 THEN 'IN555555' END FROM (VALUES (1, 30), (10, 6), (11, 4)) AS i(t, q);
