@@ -41,6 +41,18 @@ public class BlockPayinsTests
     }
 
     [Fact]
+    public async Task AFileOfAnotherTypeOrThatCannotBeReadIsRefused()
+    {
+        var b = await Browser.SignedIn("comm", PagePath);
+        await b.Upload("OFDSelectFile", "payins.aspx", "BP004,INE009A01021,5,1\n", new() { ["BtnSave"] = "Import" });
+        Assert.Contains("alert('Only .csv or .txt files can be imported.')", b.Page);
+        Assert.False(File.Exists(Path.Combine(Site.Root, "src/Import/payins.aspx")));
+        await b.Upload("OFDSelectFile", "payins.csv", "BP004,INE009A01021,five,1\n", new() { ["BtnSave"] = "Import" });
+        Assert.Contains("alert('Can not be imported.')", b.Page);
+        Assert.Equal(0L, Site.Scalar("select count(*) from Trans_NSDLBlockPayins where BlockPayin_ClientID = 'BP004'"));
+    }
+
+    [Fact]
     public async Task PostWithoutFileImportsNothing()
     {
         var before = Site.Scalar("select count(*) from Trans_NSDLBlockPayins");

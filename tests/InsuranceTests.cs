@@ -15,16 +15,16 @@ public class InsuranceTests
     };
 
     /// <summary>Add, pick the applicant and insurer (their lists refill by callback), fill the form and save.</summary>
-    static async Task SaveNew(Browser b, string date, string gross, string tax)
+    static async Task SaveNew(Browser b, string date, string gross, string tax, Dictionary<string, string> more = null)
     {
         await b.Event("ASPxCallbackPanel1", "AddNew");
         await b.Event("drpBranch", "CL001", new(Applicant) { ["__DXCALLBACKS"] = "drpAppBank\tCL001\ncmbBrokingCode\tINS01" });
-        await b.Event("ASPxCallbackPanel1", "SaveNew", new()
+        await b.Event("ASPxCallbackPanel1", "SaveNew", new Dictionary<string, string>
         {
             ["TranDate"] = date, ["drpBranch"] = "1", ["drpAppBank"] = "1", ["cmbBrokingCode"] = "BRK-77", ["txtScheme"] = "Motor Secure",
             ["txtScheme_hidden"] = "SCH1", ["txtSumInsured"] = "500000", ["txtGrossPremium"] = gross, ["txtTaxAmt"] = tax,
             ["drpPayMode"] = "1", ["txtChqNo"] = "123456", ["InstDt"] = date, ["txtPolicyNo"] = "NEW-" + gross,
-        });
+        }.Concat(more ?? []).ToDictionary());
         Assert.Contains("\"cpLast\":\"n\"", b.Page);
     }
 
@@ -73,6 +73,31 @@ public class InsuranceTests
         await b.Event("grdInsurance", "Delete~" + id);
         Assert.DoesNotContain("EDITED", b.Text("grdInsurance"));
         Assert.Equal(0L, Site.Scalar("select count(*) from Trans_GeneralInsurance where GeneralInsurance_ID = " + id));
+    }
+
+    [Fact]
+    public async Task EditAndDeleteReachOnlyTheCompanysRowsInTheUsersBranches()
+    {
+        var b = await Browser.SignedIn("comm", PagePath);
+        foreach (var policy in new[] { "OTHER-BRANCH", "OTHER-COMPANY" })
+        {
+            var id = Site.Scalar("select GeneralInsurance_ID from Trans_GeneralInsurance where GeneralInsurance_PolicyNumber = '" + policy + "'").ToString();
+            await b.Event("ASPxCallbackPanel1", "Edit~" + id);
+            Assert.DoesNotContain(policy, b.Page);
+            await b.Event("grdInsurance", "Delete~" + id);
+            Assert.Equal(1L, Site.Scalar("select count(*) from Trans_GeneralInsurance where GeneralInsurance_ID = " + id));
+        }
+    }
+
+    [Fact]
+    public async Task AddNewAfterAnEditForgetsTheDeliveryPerson()
+    {
+        var b = await Browser.SignedIn("comm", PagePath);
+        await SaveNew(b, "05-03-2027", "400", "0", new() { ["txtDeliveryBy"] = "Meena Shah [MS]", ["txtDeliveryBy_hidden"] = "EM001" });
+        var id = Site.Scalar("select GeneralInsurance_ID from Trans_GeneralInsurance where GeneralInsurance_PolicyNumber = 'NEW-400'").ToString();
+        await b.Event("ASPxCallbackPanel1", "Edit~" + id);
+        await SaveNew(b, "06-03-2027", "410", "0");
+        Assert.Equal("EM001|", Site.Scalar("select string_agg(coalesce(GeneralInsurance_DeliveredBy, ''), '|' order by GeneralInsurance_PolicyNumber) from Trans_GeneralInsurance where GeneralInsurance_PolicyNumber in ('NEW-400', 'NEW-410')"));
     }
 
     [Fact]

@@ -48,6 +48,10 @@ public class NsdlBatchTests
         await b.Post(new() { ["Download"] = "Download" });
         Assert.Equal(string.Join("", lines.Select(l => l + "\r\n")).Replace("\r\n", "\n"), (await b.Response.Content.ReadAsStringAsync()).Replace("\r\n", "\n"));
         Assert.Contains("Content-Disposition: attachment;filename=Dp_", b.Response.Content.Headers.ToString());
+
+        (_, lines) = await Create("14-12-2026", "504", "New");
+        Assert.StartsWith("0050402000002012", lines[2]);
+        Assert.Equal("504,504", Site.Scalar("select string_agg(NsdlOffline_BatchNumber, ',') from Trans_nsdlOffline where NsdlOffline_TransactionDate = '2026-12-14'"));
     }
 
     [Fact]

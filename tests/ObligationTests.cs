@@ -1,4 +1,6 @@
+using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace BackOffice.Tests;
@@ -68,6 +70,18 @@ public class ObligationTests
     }
 
     [Fact]
+    public async Task EachUserPagesThroughTheirOwnClients()
+    {
+        var all = await Screen(OneDate);
+        var one = await Browser.SignedIn("comm", PagePath);
+        await one.Post(new(OneDate) { ["rbUser"] = "S", ["clientid"] = "CL002", ["output"] = "rbScreen", ["btnScreen"] = "Show" });
+        Assert.Contains("1 of 1 Record.", one.Page);
+        await all.Post(new(OneDate) { ["ASPxNext"] = "Next" });
+        Assert.Contains("2 of 2 Record.", all.Page);
+        Assert.Contains("Asha Rao [UCC2]", all.Page);
+    }
+
+    [Fact]
     public async Task PrintReturnsOnePdfForBothClients()
     {
         var b = await Browser.SignedIn("comm", PagePath);
@@ -78,6 +92,22 @@ public class ObligationTests
         Assert.Contains("tabcustomerID=CL001", pdf);
         Assert.Contains("tabcustomerID=CL002", pdf);
         Assert.Contains("openingbalance=100000", pdf);
+    }
+
+    [Fact]
+    public async Task PrintWorksForACompanyWithoutAnAddress()
+    {
+        Site.Sql("delete from tbl_master_email where eml_cntId = 'COR0001'");
+        try
+        {
+            var b = await Browser.SignedIn("comm", PagePath);
+            await b.Post(new(OneDate) { ["rbUser"] = "A", ["output"] = "rbPrint", ["btnPrint"] = "Print" });
+            Assert.Equal("application/pdf", b.Response.Content.Headers.ContentType.MediaType);
+        }
+        finally
+        {
+            Site.Sql("insert into tbl_master_email (eml_cntId, eml_email) values ('COR0001', 'office@example.com')");
+        }
     }
 
     [Fact]
@@ -93,6 +123,9 @@ public class ObligationTests
         var message = File.ReadAllText(files.Last());
         Assert.Contains("To: ravi@example.com", message);
         Assert.Contains("Subject: Bill For Date:10-Dec-2026", message);
+        var text = Regex.Replace(WebUtility.HtmlDecode(Regex.Replace(message, "<[^>]+>", " ")), "\\s+", " ");
+        Assert.Contains("Total Charges : 9.50 Net Bill Amount: 5,740.50", text);
+        Assert.Contains("Net Amount Payable To You: 105,740.50", text);
     }
 
     [Fact]

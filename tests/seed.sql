@@ -49,3 +49,6 @@ FROM (VALUES (1, 100), (2, 50), (31, 7), (4, 3), (5, 20)) AS i(t, q), (VALUES (d
 -- the 13th: Market and the old layout's delivery out, Reversible and IR-Reversible
 INSERT INTO Trans_nsdlOffline (NsdlOffline_DPID, NsdlOffline_TransactionType, NsdlOffline_TransactionDate, NsdlOffline_BenAccountNumber, NsdlOffline_ISIN, NsdlOffline_Quantity, NsdlOffline_OtherCMBPID)
 SELECT 'IN300001', t, '2026-12-13', '1000000' || t, 'INE009A01021', q, CASE WHEN t = 1 THEN 'IN555555' END FROM (VALUES (1, 30), (10, 6), (11, 4)) AS i(t, q);
+-- the 14th: Market and Demat
+INSERT INTO Trans_nsdlOffline (NsdlOffline_DPID, NsdlOffline_TransactionType, NsdlOffline_TransactionDate, NsdlOffline_BenAccountNumber, NsdlOffline_ISIN, NsdlOffline_Quantity, NsdlOffline_OtherCMBPID)
+SELECT 'IN300001', t, '2026-12-14', '1000000' || t, 'INE009A01021', q, CASE WHEN t = 1 THEN 'IN555555' END FROM (VALUES (1, 40), (12, 8)) AS i(t, q);

@@ -184,9 +184,17 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
         }
         ShowHidePreviousNext_of_Clients();
     }
-    private static DataTable dtClients = new DataTable();
-    private static DataSet ds = new DataSet();
-    private static decimal mtm = 0;
+    private DataTable dtClients
+    {
+        get
+        {
+            if (this.ViewState["dtClients"] == null)
+                this.ViewState["dtClients"] = new DataTable();
+            return (DataTable)this.ViewState["dtClients"];
+        }
+    }
+    private DataSet ds = new DataSet();
+    private decimal mtm = 0;
     private void bindTable()
     {
         decimal total = 0;
@@ -1491,8 +1499,14 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 ReportPath = System.Web.HttpContext.Current.Server.MapPath("..\\Reports\\obligationreport.rpt");
                 repModeNormal.Load(ReportPath);
                 repModeNormal.SetDataSource(ds.Tables[0]);
-                repModeNormal.ExportToHttpResponse(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, System.Web.HttpContext.Current.Response, true, "Bill Printing");
-                repModeNormal.Dispose();
+                try
+                {
+                    repModeNormal.ExportToHttpResponse(CrystalDecisions.Shared.ExportFormatType.PortableDocFormat, System.Web.HttpContext.Current.Response, true, "Bill Printing");
+                }
+                finally
+                {
+                    repModeNormal.Dispose();
+                }
                 GC.Collect();
             }
             else
@@ -1503,7 +1517,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
     }
     #endregion
     DataTable ClientTableEmail = new DataTable();
-    string[] idlistemail;
+    string[] idlistemail = { "" };
     protected void LinkButton1_Click(object sender, EventArgs e)
     {
         displayCommClient();
@@ -1977,9 +1991,14 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
             decimal charges = 0;
             decimal othercharge = 0;
             decimal STaxOnOtherCharges = 0;
+            decimal SEBIFee = 0;
             if (ds.Tables[4].Rows[0]["Servicetaxonbrkg"] != DBNull.Value)
             {
                 Servicetaxonbrkg = Convert.ToDecimal(ds.Tables[4].Rows[0]["Servicetaxonbrkg"]);
+            }
+            if (ds.Tables[4].Rows[0]["SebiFee"] != DBNull.Value)
+            {
+                SEBIFee = Convert.ToDecimal(ds.Tables[4].Rows[0]["SebiFee"]);
             }
             if (ds.Tables[5].Rows[0]["Temp_TranCharge"] != DBNull.Value)
             {
@@ -2022,14 +2041,14 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 display_String1 = display_String1 + "<tr><td align=\"left\">&nbsp;" + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\">&nbsp; " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(othercharge)) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>";
                 display_String1 = display_String1 + "<tr><td align=\"left\">Service Tax & Cess  On " + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\">&nbsp; " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(STaxOnOtherCharges)) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>";
             }
-            display_String1 = display_String1 + "<tr><td align=\"left\">Total Charges :</td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges) + "</b></td><td style=\"width:55px;\">&nbsp;</td></tr>";
-            if (total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges) < 0)
+            display_String1 = display_String1 + "<tr><td align=\"left\">Total Charges :</td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee) + "</b></td><td style=\"width:55px;\">&nbsp;</td></tr>";
+            if (total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee) < 0)
             {
-                display_String1 = display_String1 + "<tr><td align=\"left\"><u>Net Bill Amount:</u></td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges))) + "</b></td><td style=\"width:55px;\">&nbsp;</td></tr>";
+                display_String1 = display_String1 + "<tr><td align=\"left\"><u>Net Bill Amount:</u></td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee))) + "</b></td><td style=\"width:55px;\">&nbsp;</td></tr>";
             }
             else
             {
-                display_String1 = display_String1 + "<tr><td align=\"left\"><u>Net Bill Amount:</u></td><td style=\"width:50px;\">&nbsp;</td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges))) + "</b></td></tr>";
+                display_String1 = display_String1 + "<tr><td align=\"left\"><u>Net Bill Amount:</u></td><td style=\"width:50px;\">&nbsp;</td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee))) + "</b></td></tr>";
             }
             //Add Net  Fund For the Period If Exist
             DataTable NetAdjustment = new DataTable();
@@ -2054,7 +2073,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                     display_String1 = display_String1 + "<tr><td align=\"left\" style=\"color:black;\">Net Fund Adjustment For the Period</td><td style=\"width:50px;\">&nbsp;</td><td align=\"right\" style=\"color:black;\"><b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(FundAdjustment) + "</b></td></tr>";
                 }
             }
-            total = (total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges)) + (OpeningValue + FundAdjustment);
+            total = (total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee)) + (OpeningValue + FundAdjustment);
             if (total < 0)
             {
                 display_String1 = display_String1 + "<tr><td align=\"left\" style=\"color:black;\">Net Amount Receivable By Us:</td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(total)) + "</b></td><td style=\"width:50px;\">&nbsp;</td></tr>";

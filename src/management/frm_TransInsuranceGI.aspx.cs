@@ -98,7 +98,7 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
             string[] strSplitCommand = str.Split('~');
             if (strSplitCommand[0] == "Delete")
             {
-                oDBEngine.DeleteValue(" Trans_GeneralInsurance", " GeneralInsurance_ID='" + SqlValue(strSplitCommand[1]) + "'");
+                oDBEngine.DeleteValue(" Trans_GeneralInsurance", " GeneralInsurance_ID='" + SqlValue(strSplitCommand[1]) + "'" + " And RTRIM(GeneralInsurance_BranchID) IN (" + Session["userbranchHierarchy"].ToString() + ") And GeneralInsurance_CompanyID = '" + Session["LastCompany"].ToString() + "'");
             }
         }
         FillGridData();
@@ -111,7 +111,7 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
         string[] strSplitCom = strVal.Split('~');
         if (strSplitCom[0] == "Edit")
         {
-            dt = oDBEngine.GetDataTable(" Trans_GeneralInsurance ", " [GeneralInsurance_TransactionDate],[GeneralInsurance_TransactionNumber],[GeneralInsurance_CompanyID],RTRIM([GeneralInsurance_BranchID]) as GeneralInsurance_BranchID,[GeneralInsurance_ContactID],[GeneralInsurance_TransactionType],[GeneralInsurance_ApplicationNumber],[GeneralInsurance_PolicyNumber],[GeneralInsurance_BusinessClass],[GeneralInsurance_InsuranceCompany],[GeneralInsurance_BrokingCode],[GeneralInsurance_ProductID],[GeneralInsurance_SumInsured],[GeneralInsurance_GrossPremium],[GeneralInsurance_TaxAmount],[GeneralInsurance_NetPremium],[GeneralInsurance_PaymentMode],[GeneralInsurance_ContactBankID],[GeneralInsurance_DraftIssuingBankID],[GeneralInsurance_InstrumentNumber],[GeneralInsurance_InstrumentDate],[GeneralInsurance_CreditCardNumber],[GeneralInsurance_CreditCardExpiry],[GeneralInsurance_PolicyStatus],[GeneralInsurance_CancelReason],[GeneralInsurance_LoginDate],[GeneralInsurance_IssueDate],[GeneralInsurance_ExpiryDate],[GeneralInsurance_CancelDate],[GeneralInsurance_PolicyRemarks],[GeneralInsurance_UserRemarks],[GeneralInsurance_DeliveryMode],[GeneralInsurance_DeliveryDate],[GeneralInsurance_DeliveryReference],(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_UCC,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_ContactID]) as applicants,(select insu_nameOfCompany from tbl_master_insurerName where insu_internalId=[GeneralInsurance_InsuranceCompany]) as InsurenceComppany,(select prds_description from tbl_master_products where prds_internalId=GeneralInsurance_ProductID) as Product ,(select (isnull(bnk_bankName,'')+ '-'+ isnull(bnk_micrno,'') ) as BankName from tbl_master_Bank where bnk_id=GeneralInsurance_DraftIssuingBankID) as Bank ,GeneralInsurance_TeleCaller,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_TeleCaller]) as TeleCallet,GeneralInsurance_SalesRep,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_SalesRep]) as SalesRep,GeneralInsurance_Associates,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_Associates]) as Associate,GeneralInsurance_BrokerFranchise,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_BrokerFranchise]) as SubBroker,GeneralInsurance_DeliveredBy,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_DeliveredBy]) as DeliveredBy", " GeneralInsurance_ID='" + SqlValue(strSplitCom[1]) + "'");
+            dt = oDBEngine.GetDataTable(" Trans_GeneralInsurance ", " [GeneralInsurance_TransactionDate],[GeneralInsurance_TransactionNumber],[GeneralInsurance_CompanyID],RTRIM([GeneralInsurance_BranchID]) as GeneralInsurance_BranchID,[GeneralInsurance_ContactID],[GeneralInsurance_TransactionType],[GeneralInsurance_ApplicationNumber],[GeneralInsurance_PolicyNumber],[GeneralInsurance_BusinessClass],[GeneralInsurance_InsuranceCompany],[GeneralInsurance_BrokingCode],[GeneralInsurance_ProductID],[GeneralInsurance_SumInsured],[GeneralInsurance_GrossPremium],[GeneralInsurance_TaxAmount],[GeneralInsurance_NetPremium],[GeneralInsurance_PaymentMode],[GeneralInsurance_ContactBankID],[GeneralInsurance_DraftIssuingBankID],[GeneralInsurance_InstrumentNumber],[GeneralInsurance_InstrumentDate],[GeneralInsurance_CreditCardNumber],[GeneralInsurance_CreditCardExpiry],[GeneralInsurance_PolicyStatus],[GeneralInsurance_CancelReason],[GeneralInsurance_LoginDate],[GeneralInsurance_IssueDate],[GeneralInsurance_ExpiryDate],[GeneralInsurance_CancelDate],[GeneralInsurance_PolicyRemarks],[GeneralInsurance_UserRemarks],[GeneralInsurance_DeliveryMode],[GeneralInsurance_DeliveryDate],[GeneralInsurance_DeliveryReference],(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_UCC,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_ContactID]) as applicants,(select insu_nameOfCompany from tbl_master_insurerName where insu_internalId=[GeneralInsurance_InsuranceCompany]) as InsurenceComppany,(select prds_description from tbl_master_products where prds_internalId=GeneralInsurance_ProductID) as Product ,(select (isnull(bnk_bankName,'')+ '-'+ isnull(bnk_micrno,'') ) as BankName from tbl_master_Bank where bnk_id=GeneralInsurance_DraftIssuingBankID) as Bank ,GeneralInsurance_TeleCaller,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_TeleCaller]) as TeleCallet,GeneralInsurance_SalesRep,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_SalesRep]) as SalesRep,GeneralInsurance_Associates,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_Associates]) as Associate,GeneralInsurance_BrokerFranchise,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_BrokerFranchise]) as SubBroker,GeneralInsurance_DeliveredBy,(select isnull(RTRIM(cnt_firstName),'')+' '+isnull(RTRIM(cnt_middleName),'')+' '+isnull(RTRIM(cnt_lastName),'')+' ['+isnull(cnt_shortName,'')+']' from tbl_master_contact where cnt_internalid=[GeneralInsurance_DeliveredBy]) as DeliveredBy", " GeneralInsurance_ID='" + SqlValue(strSplitCom[1]) + "'" + " And RTRIM(GeneralInsurance_BranchID) IN (" + Session["userbranchHierarchy"].ToString() + ") And GeneralInsurance_CompanyID = '" + Session["LastCompany"].ToString() + "'");
             if (dt.Rows.Count > 0)
             {
                 TranDate.Value = Convert.ToDateTime(dt.Rows[0]["GeneralInsurance_TransactionDate"].ToString());
@@ -333,7 +333,7 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
                 {
                     ExecValues += ",GeneralInsurance_CancelReason='" + SqlValue(txtCancelReason.Text) + "',GeneralInsurance_CancelDate='" + CancelDate.Value.ToString() + "'";
                 }
-                ExecValues +=",GeneralInsurance_PolicyRemarks='" + SqlValue(txtPolicyRemarks.Text) + "',GeneralInsurance_UserRemarks='" + SqlValue(txtNotes.Text) + "',GeneralInsurance_DeliveryMode='" + SqlValue(cmbDeliverMode.SelectedItem.Value) + "',GeneralInsurance_DeliveredBy='" + SqlValue(txtDeliveryBy_hidden.Text) + "', GeneralInsurance_DeliveryReference='" + SqlValue(txtDeliveryreference.Text) + "',GeneralInsurance_ModifyUser=" + Session["userid"].ToString() + ",GeneralInsurance_ModifyDateTime=getdate() ";
+                ExecValues +=",GeneralInsurance_PolicyRemarks='" + SqlValue(txtPolicyRemarks.Text) + "',GeneralInsurance_UserRemarks='" + SqlValue(txtNotes.Text) + "',GeneralInsurance_DeliveryMode='" + SqlValue(cmbDeliverMode.SelectedItem.Value) + "', GeneralInsurance_DeliveryReference='" + SqlValue(txtDeliveryreference.Text) + "',GeneralInsurance_ModifyUser=" + Session["userid"].ToString() + ",GeneralInsurance_ModifyDateTime=getdate() ";
                 if (DeliveryDate.Value != null)
                 {
                     ExecValues += ",GeneralInsurance_DeliveryDate='" + DeliveryDate.Value.ToString() + "'";
@@ -354,7 +354,11 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
                 {
                     ExecValues += ",GeneralInsurance_BrokerFranchise ='" + SqlValue(txtSubBroaker_hidden.Text) + "'";
                 }
-                oDBEngine.SetFieldValue(" Trans_GeneralInsurance ", ExecValues, " GeneralInsurance_ID='" + SqlValue(strSplitCom[1]) + "'");
+                if (txtDeliveryBy_hidden.Text != "" && txtDeliveryBy_hidden.Text != "No Record Found")
+                {
+                    ExecValues += ",GeneralInsurance_DeliveredBy='" + SqlValue(txtDeliveryBy_hidden.Text) + "'";
+                }
+                oDBEngine.SetFieldValue(" Trans_GeneralInsurance ", ExecValues, " GeneralInsurance_ID='" + SqlValue(strSplitCom[1]) + "'" + " And RTRIM(GeneralInsurance_BranchID) IN (" + Session["userbranchHierarchy"].ToString() + ") And GeneralInsurance_CompanyID = '" + Session["LastCompany"].ToString() + "'");
                 Session["KeyVal"] = "n";
 
             }
@@ -364,6 +368,7 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
     private void clearField()
     {
         TranDate.Value = "01-01-0100";
+        InstDt.Value = "01-01-0100";
         txtApplicant.Text = "";
         drpBranch.Items.Clear(); drpBranch.Text = "";
         cmbTransactionType.SelectedIndex = 0;
@@ -384,6 +389,7 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
         txtNotes.Text = "";
         cmbDeliverMode.SelectedIndex = 0;
         txtDeliveryBy.Text = "";
+        txtDeliveryBy_hidden.Text = "";
         DeliveryDate.Value = "01-01-0100";
         txtDeliveryreference.Text = "";
         txtPolicyRemarks.Text = "";
@@ -413,7 +419,6 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
         txtChqNo.Text = "";
         txtDraftIssuingbank.Text = "";
         txtDraftIssuingbank_hidden.Text = "";
-        InstDt.Value = "01-01-0100";
         txtCreditCardNo.Text = "";
         CreditExpiry.Value = "01-01-0100";
 

@@ -260,7 +260,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
 
                     if (s[ii].ToString().Trim() == "Market")
                     {
-                        type = "1,";
+                        type += "1,";
                     }
                     else if (s[ii].ToString().Trim() == "Off-Market")
                     {
@@ -686,7 +686,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
 
                         if (s[ss].ToString().Trim() == "Market")
                         {
-                            type = "1,";
+                            type += "1,";
                         }
                         else if (s[ss].ToString().Trim() == "Off-Market")
                         {
@@ -717,6 +717,11 @@ public partial class management_report_nsdl : System.Web.UI.Page
                         else if (s[ss].ToString().Trim() == "CM pool to pool")
                         {
                             type += "7,";
+
+                        }
+                        else if (s[ss].ToString().Trim() == "Demat")
+                        {
+                            type += "12,";
 
                         }
                         

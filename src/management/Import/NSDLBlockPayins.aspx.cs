@@ -55,6 +55,13 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
         try
         {
             extension = System.IO.Path.GetExtension(OFDSelectFile.FileName);
+            if (!OFDSelectFile.HasFile)
+                return;
+            if (extension.ToLower() != ".csv" && extension.ToLower() != ".txt")
+            {
+                this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript15", "<script language='javascript'>alert('Only .csv or .txt files can be imported.');</script>");
+                return;
+            }
             AttachedFile = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
             FileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
             path = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
@@ -63,7 +70,7 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
 
             FileInfo Fi1 = new FileInfo(path);
 
-            String FilePath="";
+            FilePath = "";
             FilePath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
             FileInfo Fi2 = new FileInfo(path);
@@ -110,15 +117,18 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
                         }
                     }
                 }
-
-                if (File.Exists(path))
-                    File.Delete(path);
-                if (File.Exists(FilePath))
-                    File.Delete(FilePath);
             }
         }
         catch (Exception)
         {
+            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript16", "<script language='javascript'>alert('Can not be imported.');</script>");
+        }
+        finally
+        {
+            if (File.Exists(path))
+                File.Delete(path);
+            if (File.Exists(FilePath))
+                File.Delete(FilePath);
         }
     }
 }
