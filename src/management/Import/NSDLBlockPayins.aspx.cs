@@ -70,7 +70,6 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
 
             FileInfo Fi1 = new FileInfo(path);
 
-            FilePath = "";
             FilePath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
 
             FileInfo Fi2 = new FileInfo(path);
