@@ -2,11 +2,8 @@ using System;
 using System.Configuration;
 using System.Data.SqlClient;
 using System.Data;
-using System.Configuration;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-
-using DevExpress.Web.ASPxEditors;
 using System.IO;
 
 public partial class management_report_nsdl : System.Web.UI.Page
@@ -133,7 +130,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
             {
 
                 cmd.CommandType = CommandType.StoredProcedure;
-                cmd.Parameters.AddWithValue("@batchdate", ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[2] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[1] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[0]);
+                cmd.Parameters.AddWithValue("@batchdate", txtExecDate.Text.Split(new char[] { '-' })[2] + '-' + txtExecDate.Text.Split(new char[] { '-' })[1] + '-' + txtExecDate.Text.Split(new char[] { '-' })[0]);
                 cmd.Parameters.AddWithValue("@DpID", (System.Web.HttpContext.Current.Session["usersegid"].ToString()));
                 using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                 {
@@ -241,7 +238,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
             {
                 da.SelectCommand.Parameters.AddWithValue("@batch_num", this.txtbatch.Text);
                 da.SelectCommand.Parameters.AddWithValue("@operatorid", Session["userid"].ToString());
-                da.SelectCommand.Parameters.AddWithValue("@batchdate", ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[2] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[1] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[0]);
+                da.SelectCommand.Parameters.AddWithValue("@batchdate", txtExecDate.Text.Split(new char[] { '-' })[2] + '-' + txtExecDate.Text.Split(new char[] { '-' })[1] + '-' + txtExecDate.Text.Split(new char[] { '-' })[0]);
                 da.SelectCommand.Parameters.AddWithValue("@dpid", System.Web.HttpContext.Current.Session["usersegid"].ToString());
                 da.SelectCommand.CommandType = CommandType.StoredProcedure;
                 da.SelectCommand.CommandTimeout = 0;
@@ -303,7 +300,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.Parameters.AddWithValue("@batch_num", this.txtbatch.Text);
-                    cmd.Parameters.AddWithValue("@batchdate", ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[2] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[1] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[0]);
+                    cmd.Parameters.AddWithValue("@batchdate", txtExecDate.Text.Split(new char[] { '-' })[2] + '-' + txtExecDate.Text.Split(new char[] { '-' })[1] + '-' + txtExecDate.Text.Split(new char[] { '-' })[0]);
                     if (conn.State != ConnectionState.Open)
                         conn.Open();
                     cmd.ExecuteNonQuery();
@@ -410,7 +407,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
                 }
 
 
-                DataTable dddee = ds.Tables[3].Copy();
+                DataTable dfpInstructions = ds.Tables[3].Copy();
                 ds.Tables[3].Reset();
                 long tempinstrqty = 0;
                 for (int i = 0; i < s.Length; i++)
@@ -425,13 +422,13 @@ public partial class management_report_nsdl : System.Web.UI.Page
                         if (i == s.Length - 1)
                         {
 
-                            for (int jj = 0; jj < dddee.Rows.Count; jj++)
+                            for (int jj = 0; jj < dfpInstructions.Rows.Count; jj++)
                             {
 
-                                if (dddee.Rows[jj]["othercmbpid"].ToString().Trim() != "")
+                                if (dfpInstructions.Rows[jj]["othercmbpid"].ToString().Trim() != "")
                                 {
-                                    tempinstrqty += Convert.ToInt64(dddee.Rows[jj]["Quantity"].ToString().Substring(0, 12));
-                                    dddee.Rows[jj].Delete();
+                                    tempinstrqty += Convert.ToInt64(dfpInstructions.Rows[jj]["Quantity"].ToString().Substring(0, 12));
+                                    dfpInstructions.Rows[jj].Delete();
                                 }
                             }
 
@@ -444,7 +441,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
 
                 ds.Tables[7].Rows[0]["DFPInstructionTotalQty"] = "000000000000" + InstrQty.ToString() + "000";
                 ds.Tables[7].AcceptChanges();
-                dddee.AcceptChanges();
+                dfpInstructions.AcceptChanges();
                 tempinstrqty = 0;
                 for (int i = 0; i < s.Length; i++)
                 {
@@ -458,13 +455,13 @@ public partial class management_report_nsdl : System.Web.UI.Page
                         if (i == s.Length - 1)
                         {
 
-                            for (int jj = 0; jj < dddee.Rows.Count; jj++)
+                            for (int jj = 0; jj < dfpInstructions.Rows.Count; jj++)
                             {
 
-                                if (dddee.Rows[jj]["othercmbpid"].ToString().Trim() == "")
+                                if (dfpInstructions.Rows[jj]["othercmbpid"].ToString().Trim() == "")
                                 {
-                                    tempinstrqty += Convert.ToInt64(dddee.Rows[jj]["Quantity"].ToString().Substring(0, 12));
-                                    dddee.Rows[jj].Delete();
+                                    tempinstrqty += Convert.ToInt64(dfpInstructions.Rows[jj]["Quantity"].ToString().Substring(0, 12));
+                                    dfpInstructions.Rows[jj].Delete();
                                 }
                             }
 
@@ -482,8 +479,8 @@ public partial class management_report_nsdl : System.Web.UI.Page
 
                 ds.Tables[7].Rows[0]["DFPInstructionTotalQty"] = InstrQty1 - tempinstrqty;
                 ds.Tables[7].AcceptChanges();
-                dddee.AcceptChanges();
-                ds.Tables[3].Merge(dddee);
+                dfpInstructions.AcceptChanges();
+                ds.Tables[3].Merge(dfpInstructions);
 
                 string rr = "";
                 int rcount = ds.Tables[1].Rows.Count + ds.Tables[2].Rows.Count + ds.Tables[3].Rows.Count + ds.Tables[4].Rows.Count + ds.Tables[5].Rows.Count + ds.Tables[6].Rows.Count;
@@ -659,7 +656,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
             {
                 da.SelectCommand.Parameters.AddWithValue("@batch_num", this.txtbatch.Text);
                 da.SelectCommand.Parameters.AddWithValue("@BatchGenerateUser", Session["userid"].ToString());
-                da.SelectCommand.Parameters.AddWithValue("@batchdate", ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[2] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[1] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[0]);
+                da.SelectCommand.Parameters.AddWithValue("@batchdate", txtExecDate.Text.Split(new char[] { '-' })[2] + '-' + txtExecDate.Text.Split(new char[] { '-' })[1] + '-' + txtExecDate.Text.Split(new char[] { '-' })[0]);
                 da.SelectCommand.Parameters.AddWithValue("@dpid", System.Web.HttpContext.Current.Session["usersegid"].ToString());
 
                 da.SelectCommand.CommandType = CommandType.StoredProcedure;
@@ -733,7 +730,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
                     using (cmd = new SqlCommand("update Trans_nsdlOffline set NsdlOffline_BatchGenerateUser=null,NsdlOffline_BatchGenerationDateTime= null ,NsdlOffline_BatchNumber=null where NsdlOffline_BatchNumber=@batch_num and (SUBSTRING(CONVERT(varchar(20), NsdlOffline_TransactionDate, 121), 1, 10) = @batchdate)  and  NsdlOffline_TransactionType not in (" + type + ")", conn))
                     {
                         cmd.Parameters.AddWithValue("@batch_num", this.txtbatch.Text);
-                        cmd.Parameters.AddWithValue("@batchdate", ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[2] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[1] + '-' + ((ASPxTextEdit)txtExecDate).Text.Split(new char[] { '-' })[0]);
+                        cmd.Parameters.AddWithValue("@batchdate", txtExecDate.Text.Split(new char[] { '-' })[2] + '-' + txtExecDate.Text.Split(new char[] { '-' })[1] + '-' + txtExecDate.Text.Split(new char[] { '-' })[0]);
                         if (conn.State != ConnectionState.Open)
                             conn.Open();
                         cmd.CommandType = CommandType.Text;
@@ -859,7 +856,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
                     }
 
 
-                    DataTable dddee = ds.Tables[3].Copy();
+                    DataTable dfpInstructions = ds.Tables[3].Copy();
                     ds.Tables[3].Reset();
                     long tempinstrqty = 0;
                     for (int i = 0; i < s.Length; i++)
@@ -874,13 +871,13 @@ public partial class management_report_nsdl : System.Web.UI.Page
                             if (i == s.Length - 1)
                             {
 
-                                for (int jj = 0; jj < dddee.Rows.Count; jj++)
+                                for (int jj = 0; jj < dfpInstructions.Rows.Count; jj++)
                                 {
 
-                                    if (dddee.Rows[jj]["othercmbpid"].ToString().Trim() != "")
+                                    if (dfpInstructions.Rows[jj]["othercmbpid"].ToString().Trim() != "")
                                     {
-                                        tempinstrqty += Convert.ToInt64(dddee.Rows[jj]["Quantity"].ToString().Substring(0, 15));
-                                        dddee.Rows[jj].Delete();
+                                        tempinstrqty += Convert.ToInt64(dfpInstructions.Rows[jj]["Quantity"].ToString().Substring(0, 15));
+                                        dfpInstructions.Rows[jj].Delete();
                                     }
                                 }
 
@@ -893,7 +890,7 @@ public partial class management_report_nsdl : System.Web.UI.Page
 
                     ds.Tables[8].Rows[0]["DFPInstructionTotalQty"] = "000000000000000" + InstrQty.ToString() + "000";
                     ds.Tables[8].AcceptChanges();
-                    dddee.AcceptChanges();
+                    dfpInstructions.AcceptChanges();
                     tempinstrqty = 0;
                     for (int i = 0; i < s.Length; i++)
                     {
@@ -907,13 +904,13 @@ public partial class management_report_nsdl : System.Web.UI.Page
                             if (i == s.Length - 1)
                             {
 
-                                for (int jj = 0; jj < dddee.Rows.Count; jj++)
+                                for (int jj = 0; jj < dfpInstructions.Rows.Count; jj++)
                                 {
 
-                                    if (dddee.Rows[jj]["othercmbpid"].ToString().Trim() == "")
+                                    if (dfpInstructions.Rows[jj]["othercmbpid"].ToString().Trim() == "")
                                     {
-                                        tempinstrqty += Convert.ToInt64(dddee.Rows[jj]["Quantity"].ToString().Substring(0, 15));
-                                        dddee.Rows[jj].Delete();
+                                        tempinstrqty += Convert.ToInt64(dfpInstructions.Rows[jj]["Quantity"].ToString().Substring(0, 15));
+                                        dfpInstructions.Rows[jj].Delete();
                                     }
                                 }
 
@@ -931,8 +928,8 @@ public partial class management_report_nsdl : System.Web.UI.Page
 
                     ds.Tables[8].Rows[0]["DFPInstructionTotalQty"] = InstrQty1 - tempinstrqty;
                     ds.Tables[8].AcceptChanges();
-                    dddee.AcceptChanges();
-                    ds.Tables[3].Merge(dddee);
+                    dfpInstructions.AcceptChanges();
+                    ds.Tables[3].Merge(dfpInstructions);
 
                     string tota = "";
                     int rcount = ds.Tables[1].Rows.Count + ds.Tables[2].Rows.Count + ds.Tables[3].Rows.Count + ds.Tables[4].Rows.Count + ds.Tables[5].Rows.Count + ds.Tables[6].Rows.Count + ds.Tables[7].Rows.Count;
