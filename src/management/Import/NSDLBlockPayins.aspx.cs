@@ -45,7 +45,6 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
     protected void BtnSave_Click(object sender, EventArgs e)
     {
         string FileName = string.Empty;
-        string AttachedFile = null;
         string extension = null;
         string path = null;
 
@@ -62,17 +61,12 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
                 this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript15", "<script language='javascript'>alert('Only .csv or .txt files can be imported.');</script>");
                 return;
             }
-            AttachedFile = System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
             FileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
             path = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
 
             OFDSelectFile.PostedFile.SaveAs(path);
 
-            FileInfo Fi1 = new FileInfo(path);
-
             FilePath = System.IO.Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
-
-            FileInfo Fi2 = new FileInfo(path);
 
             String[] ParaValues = new String[4];
 
@@ -89,7 +83,7 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
                 {
                     ParaValues[0] = "Module|" + GenericStoreProcedure.ParamDBType.NVarChar + "|100|BlockPayins|" + GenericStoreProcedure.ParamType.Variable;
 
-                    ParaValues[1] = "FilePath|" + GenericStoreProcedure.ParamDBType.NVarChar + "|250|" + FilePath.ToString().Trim() + "|" + GenericStoreProcedure.ParamType.Variable;
+                    ParaValues[1] = "FilePath|" + GenericStoreProcedure.ParamDBType.NVarChar + "|250|" + FilePath.Trim() + "|" + GenericStoreProcedure.ParamType.Variable;
                     ParaValues[2] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.NVarChar + "|50|" + Session["userid"].ToString() + "|" + GenericStoreProcedure.ParamType.Variable;
                     ParaValues[3] = "SegmentID|" + GenericStoreProcedure.ParamDBType.NVarChar + "|50|" + Session["UserSegID"].ToString() + "|" + GenericStoreProcedure.ParamType.Variable;
 
@@ -110,7 +104,7 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
 
                         if (dsNSDLBlockPayins.Tables[1].Rows.Count > 0)
                         {
-                            ((ASPxGridView)GvMissingProducts).DataSource = dsNSDLBlockPayins.Tables[1];
+                            GvMissingProducts.DataSource = dsNSDLBlockPayins.Tables[1];
                             GvMissingProducts.DataBind();
                             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript17", "<script language='javascript'>HideShowGrid('1');</script>");
                         }
