@@ -269,13 +269,13 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
             OpeningValue = Convert.ToDecimal(OpeningBalance.Rows[0][1].ToString());
             if (OpeningValue < 0)
             {
-                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-right-style: none;border-left-style: none; \"><b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(Math.Abs(OpeningValue))) + "</b></td>";
+                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-right-style: none;border-left-style: none; \"><b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(OpeningValue)) + "</b></td>";
                 display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-left-style: none; \">&nbsp;</td></tr>";
             }
             else
             {
                 display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-right-style: none;border-left-style: none;  \">&nbsp;</td>";
-                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-left-style: none; \"><b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(OpeningValue)) + "</b></td></tr>";
+                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-left-style: none; \"><b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(OpeningValue) + "</b></td></tr>";
             }
 
             DataTable dtSeriesValue = new DataTable();
@@ -372,7 +372,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         }
                         else
                         {
-                            display_String = display_String + "<td align=\"right\">" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"])))) + "</td>";
+                            display_String = display_String + "<td align=\"right\">" + oconverter.getFormattedvaluewithoriginalsign(Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"]))) + "</td>";
                         }
                     }
                     else
@@ -396,7 +396,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                     }
                     if (drbf["BFAMOUNTDR"] != DBNull.Value)
                     {
-                        mtm_dr = mtm_dr + Convert.ToDecimal(Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"])));
+                        mtm_dr = mtm_dr + Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"]));
                     }
                     if (drbf["BFAMOUNTCR"] != DBNull.Value)
                     {
@@ -482,7 +482,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
 
                     if (dtbuy["AMOUNTDR"] != DBNull.Value)
                     {
-                        mtm_dr = mtm_dr + Convert.ToDecimal(Math.Abs(Convert.ToDecimal(dtbuy["AMOUNTDR"])));
+                        mtm_dr = mtm_dr + Math.Abs(Convert.ToDecimal(dtbuy["AMOUNTDR"]));
                     }
                     if (dtbuy["AMOUNTCR"] != DBNull.Value)
                     {
@@ -573,7 +573,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         }
                         else
                         {
-                            display_String = display_String + "<td align=\"right\">" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(Math.Abs(Convert.ToDecimal(drSettbuy["CFAMOUNTDR"].ToString())))) + "</td>";
+                            display_String = display_String + "<td align=\"right\">" + oconverter.getFormattedvaluewithoriginalsign(Math.Abs(Convert.ToDecimal(drSettbuy["CFAMOUNTDR"].ToString()))) + "</td>";
                         }
                     }
                     else
@@ -597,7 +597,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         mtm = Math.Abs(mtm);
                         display_String = display_String + "<tr style=\"background-color: white;text-align:center\">";
                         display_String = display_String + "<td align=\"right\" style=\"color:black;\" colspan=9><u>Total MTM/FinSett for the Contract :</u></td>";
-                        display_String = display_String + "<td align=\"right\" style=\"color:black;\"><b>" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(mtm.ToString())) + "</b></td>";
+                        display_String = display_String + "<td align=\"right\" style=\"color:black;\"><b>" + oconverter.getFormattedvaluewithoriginalsign(mtm) + "</b></td>";
                         display_String = display_String + "<td align=\"right\">&nbsp;</td></tr>";
                     }
                     else
@@ -605,7 +605,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         display_String = display_String + "<tr style=\"background-color: white;text-align:center\">";
                         display_String = display_String + "<td align=\"right\" style=\"color:black;\" colspan=9><u>Total MTM/FinSett for the Contract :</u></td>";
                         display_String = display_String + "<td align=\"right\">&nbsp;</td>";
-                        display_String = display_String + "<td align=\"right\" style=\"color:black;\"><b>" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(mtm.ToString())) + "</b></td></tr>";
+                        display_String = display_String + "<td align=\"right\" style=\"color:black;\"><b>" + oconverter.getFormattedvaluewithoriginalsign(mtm) + "</b></td></tr>";
                     }
                     mtm_dr = 0;
                     mtm_cr = 0;
@@ -761,7 +761,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 shortage = TotalDeposit - TotalMargin;
                 if (shortage < 0)
                 {
-                    Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(Math.Abs(shortage))) + "</td>";
+                    Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(shortage)) + "</td>";
                     Display_Margin = Display_Margin + "<td align=\"right\"></td></tr>";
                 }
                 else
@@ -833,7 +833,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 shortage = TotalDeposit - TotalMargin;
                 if (shortage < 0)
                 {
-                    Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(Math.Abs(shortage))) + "</td>";
+                    Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(shortage)) + "</td>";
                     Display_Margin = Display_Margin + "<td align=\"right\"></td></tr>";
                 }
                 else
@@ -1639,13 +1639,13 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
             OpeningValue = Convert.ToDecimal(OpeningBalance.Rows[0][1].ToString());
             if (OpeningValue < 0)
             {
-                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-right-style: none;border-left-style: none; \">&nbsp;<b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(Math.Abs(OpeningValue))) + "</b></td>";
+                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-right-style: none;border-left-style: none; \">&nbsp;<b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(OpeningValue)) + "</b></td>";
                 display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-left-style: none; \">&nbsp;</td></tr>";
             }
             else
             {
                 display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-right-style: none;border-left-style: none;  \">&nbsp;</td>";
-                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-left-style: none; \">&nbsp;<b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(OpeningValue)) + "</b></td></tr>";
+                display_String = display_String + "<td align=\"center\" style=\"color:Black;border-top:2px;border-bottom:2px;border-style: groove;border-left-style: none; \">&nbsp;<b>" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(OpeningValue) + "</b></td></tr>";
             }
 
             DataTable dtSeriesValue = new DataTable();
@@ -1742,7 +1742,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         }
                         else
                         {
-                            display_String = display_String + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"])))) + "</td>";
+                            display_String = display_String + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluewithoriginalsign(Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"]))) + "</td>";
                         }
                     }
                     else
@@ -1766,7 +1766,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                     }
                     if (drbf["BFAMOUNTDR"] != DBNull.Value)
                     {
-                        mtm_dr = mtm_dr + Convert.ToDecimal(Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"])));
+                        mtm_dr = mtm_dr + Math.Abs(Convert.ToDecimal(drbf["BFAMOUNTDR"]));
                     }
                     if (drbf["BFAMOUNTCR"] != DBNull.Value)
                     {
@@ -1852,7 +1852,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
 
                     if (dtbuy["AMOUNTDR"] != DBNull.Value)
                     {
-                        mtm_dr = mtm_dr + Convert.ToDecimal(Math.Abs(Convert.ToDecimal(dtbuy["AMOUNTDR"])));
+                        mtm_dr = mtm_dr + Math.Abs(Convert.ToDecimal(dtbuy["AMOUNTDR"]));
                     }
                     if (dtbuy["AMOUNTCR"] != DBNull.Value)
                     {
@@ -1943,7 +1943,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         }
                         else
                         {
-                            display_String = display_String + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(Math.Abs(Convert.ToDecimal(drSettbuy["CFAMOUNTDR"].ToString())))) + "</td>";
+                            display_String = display_String + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluewithoriginalsign(Math.Abs(Convert.ToDecimal(drSettbuy["CFAMOUNTDR"].ToString()))) + "</td>";
                         }
                     }
                     else
@@ -1967,7 +1967,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         mtm = Math.Abs(mtm);
                         display_String = display_String + "<tr style=\"background-color: white;text-align:center\">";
                         display_String = display_String + "<td align=\"right\" style=\"color:black;\" colspan=9><u>Total MTM/FinSett for the Contract :</u></td>";
-                        display_String = display_String + "<td align=\"right\" style=\"color:black;\">&nbsp;<b>" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(mtm.ToString())) + "</b></td>";
+                        display_String = display_String + "<td align=\"right\" style=\"color:black;\">&nbsp;<b>" + oconverter.getFormattedvaluewithoriginalsign(mtm) + "</b></td>";
                         display_String = display_String + "<td align=\"right\">&nbsp;</td></tr>";
                     }
                     else
@@ -1975,7 +1975,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         display_String = display_String + "<tr style=\"background-color: white;text-align:center\">";
                         display_String = display_String + "<td align=\"right\" style=\"color:black;\" colspan=9><u>Total MTM/FinSett for the Contract :</u></td>";
                         display_String = display_String + "<td align=\"right\">&nbsp;</td>";
-                        display_String = display_String + "<td align=\"right\" style=\"color:black;\">&nbsp;<b>" + oconverter.getFormattedvaluewithoriginalsign(Convert.ToDecimal(mtm.ToString())) + "</b></td></tr>";
+                        display_String = display_String + "<td align=\"right\" style=\"color:black;\">&nbsp;<b>" + oconverter.getFormattedvaluewithoriginalsign(mtm) + "</b></td></tr>";
                     }
                     mtm_dr = 0;
                     mtm_cr = 0;
@@ -2135,7 +2135,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 shortage = TotalDeposit - TotalMargin;
                 if (shortage < 0)
                 {
-                    Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(Math.Abs(shortage))) + "</td>";
+                    Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(shortage)) + "</td>";
                     Display_Margin = Display_Margin + "<td align=\"right\">&nbsp;</td></tr>";
                 }
                 else
@@ -2206,7 +2206,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 shortage = TotalDeposit - TotalMargin;
                 if (shortage < 0)
                 {
-                    Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(Math.Abs(shortage))) + "</td>";
+                    Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Math.Abs(shortage)) + "</td>";
                     Display_Margin = Display_Margin + "<td align=\"right\">&nbsp;</td></tr>";
                 }
                 else
