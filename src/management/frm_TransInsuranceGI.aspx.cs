@@ -400,13 +400,13 @@ public partial class management_frm_TransInsuranceGI : System.Web.UI.Page, Syste
         txtPolicyRemarks.Text = "";
 
         string FinYear = "";
-        if (Convert.ToInt32(oDBEngine.GetDate().Month) > 3)
+        if (oDBEngine.GetDate().Month > 3)
         {
-            FinYear = Convert.ToInt32(oDBEngine.GetDate().Year) + "-" + (Convert.ToInt32(oDBEngine.GetDate().Year) + 1);
+            FinYear = oDBEngine.GetDate().Year + "-" + (oDBEngine.GetDate().Year + 1);
         }
         else
         {
-            FinYear = (Convert.ToInt32(oDBEngine.GetDate().Year) - 1) + "-" + Convert.ToInt32(oDBEngine.GetDate().Year);
+            FinYear = (oDBEngine.GetDate().Year - 1) + "-" + oDBEngine.GetDate().Year;
         }
         if (FinYear == Session["LastFinYear"].ToString().Trim())
         {
