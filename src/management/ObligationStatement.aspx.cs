@@ -663,8 +663,8 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 }
                 if (ds.Tables[7].Rows[0]["Temp_OtherchargesResult"] != DBNull.Value)
                 {
-                    display_String1 = display_String1 + "<tr><td align=\"left\">" + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\"> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(othercharge)) + "</td><td style=\"width:55px;\"></td></tr>";
-                    display_String1 = display_String1 + "<tr><td align=\"left\">Service Tax & Cess  On " + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\"> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(STaxOnOtherCharges)) + "</td><td style=\"width:55px;\"></td></tr>";
+                    display_String1 = display_String1 + "<tr><td align=\"left\">" + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\"> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(othercharge) + "</td><td style=\"width:55px;\"></td></tr>";
+                    display_String1 = display_String1 + "<tr><td align=\"left\">Service Tax & Cess  On " + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\"> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(STaxOnOtherCharges) + "</td><td style=\"width:55px;\"></td></tr>";
                 }
             }
             display_String1 = display_String1 + "<tr><td align=\"left\">Total Charges :</td><td align=\"right\" style=\"color:black;\"><b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee) + "</b></td><td style=\"width:55px;\"></td></tr>";
@@ -751,7 +751,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(ds.Tables[6].Rows[0]["coleteral"])) + "</td>";
                 decimal TotalDeposit = 0;
                 TotalDeposit = Convert.ToDecimal(Cash.Rows[0][0].ToString()) + Convert.ToDecimal(ds.Tables[6].Rows[0]["coleteral"]);
-                Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(TotalDeposit)) + "</td>";
+                Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(TotalDeposit) + "</td>";
                 decimal shortage = 0;
                 decimal TotalMargin = 0;
                 if (ds.Tables[6].Rows[0]["ComMarginSummary_TotalMargin"] != DBNull.Value)
@@ -767,7 +767,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 else
                 {
                     Display_Margin = Display_Margin + "<td  align=\"right\"></td>";
-                    Display_Margin = Display_Margin + "<td align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(shortage)) + "</td></tr>";
+                    Display_Margin = Display_Margin + "<td align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(shortage) + "</td></tr>";
                 }
                 Display_Margin = Display_Margin + "</table>";
                 Display_MarginSummary = "<table width=" + Convert.ToChar(34) + "100%" + Convert.ToChar(34) + " border=" + Convert.ToChar(34) + "1" + Convert.ToChar(34) + " cellpadding=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " cellspacing=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
@@ -825,7 +825,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                     Display_Margin = Display_Margin + "<td  align=\"right\">" + 0.00 + "</td>";
                     TotalDeposit = Convert.ToDecimal(Cash.Rows[0][0].ToString()) + Convert.ToDecimal(0.00);
                 }
-                Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(TotalDeposit)) + "</td>";
+                Display_Margin = Display_Margin + "<td  align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(TotalDeposit) + "</td>";
                 decimal shortage = 0;
                 decimal TotalMargin = 0;
                 TotalMargin = Convert.ToDecimal(0.00);
@@ -839,7 +839,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 else
                 {
                     Display_Margin = Display_Margin + "<td  align=\"right\"></td>";
-                    Display_Margin = Display_Margin + "<td align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(shortage)) + "</td></tr>";
+                    Display_Margin = Display_Margin + "<td align=\"right\">" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(shortage) + "</td></tr>";
                 }
                 Display_Margin = Display_Margin + "</table>";
                 Display_MarginSummary = "<table width=" + Convert.ToChar(34) + "100%" + Convert.ToChar(34) + " border=" + Convert.ToChar(34) + "1" + Convert.ToChar(34) + " cellpadding=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " cellspacing=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
@@ -1104,7 +1104,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                         }
                         Cash.Clear();
                         Cash.Dispose();
-                        ds.Tables[0].Rows[j]["totaldeposit"] = oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(TotalDeposit));
+                        ds.Tables[0].Rows[j]["totaldeposit"] = oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(TotalDeposit);
                         //totaldeposit
                         //storate /excess
                         decimal storate = 0;
@@ -2038,8 +2038,8 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
             { display_String1 = display_String1 + "<tr><td align=\"left\">Serv Tax & Cess on Tran Charge:</td><td align=\"right\"> &nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(ds.Tables[5].Rows[0]["charges"].ToString())) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>"; }
             if (ds.Tables[7].Rows.Count > 0 && ds.Tables[7].Rows[0]["Temp_OtherchargesResult"] != DBNull.Value)
             {
-                display_String1 = display_String1 + "<tr><td align=\"left\">&nbsp;" + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\">&nbsp; " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(othercharge)) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>";
-                display_String1 = display_String1 + "<tr><td align=\"left\">Service Tax & Cess  On " + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\">&nbsp; " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(STaxOnOtherCharges)) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>";
+                display_String1 = display_String1 + "<tr><td align=\"left\">&nbsp;" + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\">&nbsp; " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(othercharge) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>";
+                display_String1 = display_String1 + "<tr><td align=\"left\">Service Tax & Cess  On " + ds.Tables[7].Rows[0]["Temp_OtherchargesName"] + " :</td><td align=\"right\">&nbsp; " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(STaxOnOtherCharges) + "</td><td style=\"width:55px;\">&nbsp;</td></tr>";
             }
             display_String1 = display_String1 + "<tr><td align=\"left\">Total Charges :</td><td align=\"right\" style=\"color:black;\">&nbsp;<b> " + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee) + "</b></td><td style=\"width:55px;\">&nbsp;</td></tr>";
             if (total - (Servicetaxonbrkg + trancharge + charges + othercharge + STaxOnOtherCharges + SEBIFee) < 0)
@@ -2125,7 +2125,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(ds.Tables[6].Rows[0]["coleteral"])) + "</td>";
                 decimal TotalDeposit = 0;
                 TotalDeposit = Convert.ToDecimal(Cash.Rows[0][0].ToString()) + Convert.ToDecimal(ds.Tables[6].Rows[0]["coleteral"]);
-                Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(TotalDeposit)) + "</td>";
+                Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(TotalDeposit) + "</td>";
                 decimal shortage = 0;
                 decimal TotalMargin = 0;
                 if (ds.Tables[6].Rows[0]["ComMarginSummary_TotalMargin"] != DBNull.Value)
@@ -2141,7 +2141,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 else
                 {
                     Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;</td>";
-                    Display_Margin = Display_Margin + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(shortage)) + "</td></tr>";
+                    Display_Margin = Display_Margin + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(shortage) + "</td></tr>";
                 }
                 Display_Margin = Display_Margin + "</table>";
                 Display_MarginSummary = "<table width=" + Convert.ToChar(34) + "100%" + Convert.ToChar(34) + " border=" + Convert.ToChar(34) + "1" + Convert.ToChar(34) + " cellpadding=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " cellspacing=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
@@ -2198,7 +2198,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                     Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + 0.00 + "</td>";
                     TotalDeposit = Convert.ToDecimal(Cash.Rows[0][0].ToString()) + Convert.ToDecimal(0.00);
                 }
-                Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(TotalDeposit)) + "</td>";
+                Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(TotalDeposit) + "</td>";
                 decimal shortage = 0;
                 decimal TotalMargin = 0;
                 TotalMargin = Convert.ToDecimal(0.00);
@@ -2212,7 +2212,7 @@ public partial class management_ObligationStatement : System.Web.UI.Page, System
                 else
                 {
                     Display_Margin = Display_Margin + "<td  align=\"right\">&nbsp;</td>";
-                    Display_Margin = Display_Margin + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(Convert.ToDecimal(shortage)) + "</td></tr>";
+                    Display_Margin = Display_Margin + "<td align=\"right\">&nbsp;" + oconverter.getFormattedvaluecheckorginaldecimaltwoorfour(shortage) + "</td></tr>";
                 }
                 Display_Margin = Display_Margin + "</table>";
                 Display_MarginSummary = "<table width=" + Convert.ToChar(34) + "100%" + Convert.ToChar(34) + " border=" + Convert.ToChar(34) + "1" + Convert.ToChar(34) + " cellpadding=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " cellspacing=" + Convert.ToChar(34) + "0" + Convert.ToChar(34) + " class=" + Convert.ToChar(34) + "gridcellleft" + Convert.ToChar(34) + ">";
