@@ -73,41 +73,38 @@ public partial class management_Import_NSDLBlockPayins : System.Web.UI.Page
 
             File.Copy(path, FilePath, true);
 
-            if (OFDSelectFile.HasFile)
+            oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
+            oGenericStoreProcedure = new GenericStoreProcedure();
+            oGenericMethod = new GenericMethod();
+
+            if (Session["userid"] != null)
             {
-                oDBEngine = new DBEngine(ConfigurationManager.AppSettings["DBConnectionDefault"]);
-                oGenericStoreProcedure = new GenericStoreProcedure();
-                oGenericMethod = new GenericMethod();
+                ParaValues[0] = "Module|" + GenericStoreProcedure.ParamDBType.NVarChar + "|100|BlockPayins|" + GenericStoreProcedure.ParamType.Variable;
 
-                if (Session["userid"] != null)
+                ParaValues[1] = "FilePath|" + GenericStoreProcedure.ParamDBType.NVarChar + "|250|" + FilePath.Trim() + "|" + GenericStoreProcedure.ParamType.Variable;
+                ParaValues[2] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.NVarChar + "|50|" + Session["userid"].ToString() + "|" + GenericStoreProcedure.ParamType.Variable;
+                ParaValues[3] = "SegmentID|" + GenericStoreProcedure.ParamDBType.NVarChar + "|50|" + Session["UserSegID"].ToString() + "|" + GenericStoreProcedure.ParamType.Variable;
+
+                DataSet dsNSDLBlockPayins = oGenericStoreProcedure.Procedure_DataSet(ParaValues, "Import_NSDLBlockPayins");
+                ViewState["dataset"] = dsNSDLBlockPayins;
+                if (oGenericMethod.CallGeneric_ScalerFunction_Int("GetGlobalSettingsValue",Session["UserSegID"].ToString() + "~GS_DEBUGSTATE") == 1)
                 {
-                    ParaValues[0] = "Module|" + GenericStoreProcedure.ParamDBType.NVarChar + "|100|BlockPayins|" + GenericStoreProcedure.ParamType.Variable;
-
-                    ParaValues[1] = "FilePath|" + GenericStoreProcedure.ParamDBType.NVarChar + "|250|" + FilePath.Trim() + "|" + GenericStoreProcedure.ParamType.Variable;
-                    ParaValues[2] = "ModifyUser|" + GenericStoreProcedure.ParamDBType.NVarChar + "|50|" + Session["userid"].ToString() + "|" + GenericStoreProcedure.ParamType.Variable;
-                    ParaValues[3] = "SegmentID|" + GenericStoreProcedure.ParamDBType.NVarChar + "|50|" + Session["UserSegID"].ToString() + "|" + GenericStoreProcedure.ParamType.Variable;
-
-                    DataSet dsNSDLBlockPayins = oGenericStoreProcedure.Procedure_DataSet(ParaValues, "Import_NSDLBlockPayins");
-                    ViewState["dataset"] = dsNSDLBlockPayins;
-                    if (oGenericMethod.CallGeneric_ScalerFunction_Int("GetGlobalSettingsValue",Session["UserSegID"].ToString() + "~GS_DEBUGSTATE") == 1)
+                    string sErrorTime = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
+                    string sFileName = "../ExportFiles/ServerDebugging/Import_EDF_Trades" + sErrorTime + ".txt";
+                    oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(ParaValues, "Import_NSDLBlockPayins"), sFileName, false);
+                }
+                if (dsNSDLBlockPayins.Tables.Count > 0)
+                {
+                    if (dsNSDLBlockPayins.Tables[0].Rows.Count > 0)
                     {
-                        string sErrorTime = oDBEngine.GetDate().ToString("yyyyMMddHHmmss");
-                        string sFileName = "../ExportFiles/ServerDebugging/Import_EDF_Trades" + sErrorTime + ".txt";
-                        oGenericMethod.WriteFile(oGenericStoreProcedure.PrepareExecuteSpContent(ParaValues, "Import_NSDLBlockPayins"), sFileName, false);
+                        this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript14", "<script language='javascript'>alert('" + dsNSDLBlockPayins.Tables[0].Rows[0][0].ToString() + "');</script>");
                     }
-                    if (dsNSDLBlockPayins.Tables.Count > 0)
-                    {
-                        if (dsNSDLBlockPayins.Tables[0].Rows.Count > 0)
-                        {
-                            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript14", "<script language='javascript'>alert('" + dsNSDLBlockPayins.Tables[0].Rows[0][0].ToString() + "');</script>");
-                        }
 
-                        if (dsNSDLBlockPayins.Tables[1].Rows.Count > 0)
-                        {
-                            GvMissingProducts.DataSource = dsNSDLBlockPayins.Tables[1];
-                            GvMissingProducts.DataBind();
-                            this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript17", "<script language='javascript'>HideShowGrid('1');</script>");
-                        }
+                    if (dsNSDLBlockPayins.Tables[1].Rows.Count > 0)
+                    {
+                        GvMissingProducts.DataSource = dsNSDLBlockPayins.Tables[1];
+                        GvMissingProducts.DataBind();
+                        this.Page.ClientScript.RegisterStartupScript(this.GetType(), "JScript17", "<script language='javascript'>HideShowGrid('1');</script>");
                     }
                 }
             }
